@@ -190,6 +190,15 @@ namespace CustomControls
     public class ImageRadioButton : Button
     {
         /// <summary>
+        /// オン/オフを値に持つラジオボタンの値
+        /// </summary>
+        public enum StetusValue
+        {
+            OFF = 0,
+            ON = 1,
+        }
+
+        /// <summary>
         /// 連動グループ
         /// </summary>
         public ImageRadioButtonGroup Group;

@@ -94,6 +94,7 @@ namespace BELRETO
                 InitUsbComn();
             } catch (Exception e) {
                 MessageBox.Show(e.ToString(), Text);
+                odenCom = null;
             }
 
             // A missing or unreadable resume file leaves both snapshots null, which also selects
@@ -708,7 +709,7 @@ namespace BELRETO
             string[] labelNames = new string[]{"actCurrentFolder", "actCurrentFile", "actTitle", "actArtist", "actAlbum"};
             for(int i=0; i < labelNames.Length; i++){
                 ActiveLabel actLabel = (ActiveLabel)Controls[labelNames[i]];
-                actLabel.AppearStyle = ActiveLabel.AppearStyles.WithoutAnimation;
+                actLabel.AppearStyle = ActiveLabel.AppearStyles.Normal;
                 actLabel.MouseClick += new MouseEventHandler(actLabel_MouseClick);
                 actLabel.PushOutComplete += new EventHandler(actLabel_PushOutComplete);
                 // Each scrolling label gets its own timer, keyed by the label name. The timer
@@ -739,7 +740,9 @@ namespace BELRETO
         private void InitVersion()
         {
             ActiveLabel actLabel = (ActiveLabel)this.Controls["actVersion"];
-            byte[] version = odenCom.getVersion();
+            OdenControler.Lock();
+            byte[] version = (odenCom != null) ? odenCom.getVersion() : null;
+            OdenControler.Unlock();
 
             if (version != null) {
                 // Shows the first version byte as two hex digits. For example, 0x1A gives "VER.
@@ -1721,7 +1724,7 @@ namespace BELRETO
             string tempStr = odenStatusInfo.Minute10;
             if (actLabel.Text != tempStr) {
                 actLabel.NextText = tempStr;
-                actLabel.AppearStyle = ActiveLabel.AppearStyles.WithAnimation;
+                actLabel.AppearStyle = ActiveLabel.AppearStyles.Vertical;
                 actLabel.PushOut();
             }
 
@@ -1729,7 +1732,7 @@ namespace BELRETO
             tempStr = odenStatusInfo.Minute1;
             if (actLabel.Text != tempStr) {
                 actLabel.NextText = tempStr;
-                actLabel.AppearStyle = ActiveLabel.AppearStyles.WithAnimation;
+                actLabel.AppearStyle = ActiveLabel.AppearStyles.Vertical;
                 actLabel.PushOut();
             }
 
@@ -1737,7 +1740,7 @@ namespace BELRETO
             tempStr = odenStatusInfo.Second10;
             if (actLabel.Text != tempStr) {
                 actLabel.NextText = tempStr;
-                actLabel.AppearStyle = ActiveLabel.AppearStyles.WithAnimation;
+                actLabel.AppearStyle = ActiveLabel.AppearStyles.Vertical;
                 actLabel.PushOut();
             }
 
@@ -1745,7 +1748,7 @@ namespace BELRETO
             tempStr = odenStatusInfo.Second1;
             if (actLabel.Text != tempStr) {
                 actLabel.NextText = tempStr;
-                actLabel.AppearStyle = ActiveLabel.AppearStyles.WithAnimation;
+                actLabel.AppearStyle = ActiveLabel.AppearStyles.Vertical;
                 actLabel.PushOut();
             }
 
@@ -1858,13 +1861,13 @@ namespace BELRETO
                 tempStr = "???";
                 string[] formatStr = { "actFormatMP3", "actFormatWMA", "actFormatAAC" };
                 switch ((CODEC_ID)odenStatusInfo.WMAPLAY){
-                    case CODEC_ID.MP3:
+                    case CODEC_ID.CODEC_ID_MP3:
                         tempStr = formatStr[0];
                         break;
-                    case CODEC_ID.WMA:
+                    case CODEC_ID.CODEC_ID_WMA:
                         tempStr = formatStr[1];
                         break;
-                    case CODEC_ID.AAC:
+                    case CODEC_ID.CODEC_ID_AAC:
                         tempStr = formatStr[2];
                         break;
                 }

@@ -12,7 +12,7 @@ namespace USBComn
             this.Command = "";
             this.Parameter = null;
         }
-        public OdenCommand(string newCommand, object[] newParam)
+        public OdenCommand(string newCommand, params object[] newParam)
         {
             this.Command = newCommand;
             this.Parameter = newParam;

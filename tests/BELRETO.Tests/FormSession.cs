@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using BELRETO;
+using CustomControls;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BELRETO.Tests
+{
+    /// <summary>
+    /// Runs the program's Form1 on a UI thread of its own, in the folder the build copied the
+    /// settings, theme and art to, against the device stand-in (libkernel32.so on
+    /// LD_LIBRARY_PATH) with a trace file of its own.
+    /// </summary>
+    internal sealed class FormSession : IDisposable
+    {
+        public readonly string TracePath = Path.GetTempFileName();
+        public volatile Form1 Form;
+        private readonly Thread ui;
+        private readonly ManualResetEvent shown = new ManualResetEvent(false);
+
+        public FormSession(bool device = true, bool keepResume = false)
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            if (!keepResume)
+            {
+                File.Delete("res.bin");
+            }
+            Environment.SetEnvironmentVariable("BU94XX_TRACE", TracePath);
+            Environment.SetEnvironmentVariable("BU94XX_NODEVICE", device ? null : "1");
+            ui = new Thread(() =>
+            {
+                Form1 form = new Form1();
+                form.Shown += delegate { shown.Set(); };
+                Form = form;
+                Application.Run(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            if (device)
+            {
+                Assert.True(shown.WaitOne(30000), "the window did not open");
+            }
+        }
+
+        public T UI<T>(Func<T> f)
+        {
+            return (T)Form.Invoke(f);
+        }
+
+        public void UI(Action a)
+        {
+            Form.Invoke(a);
+        }
+
+        public Control Find(string name)
+        {
+            return UI(() => Form.Controls.Find(name, true)[0]);
+        }
+
+        public string Text(string label)
+        {
+            return UI(() => ((ActiveLabel)Form.Controls.Find(label, true)[0]).Text);
+        }
+
+        public string Trace()
+        {
+            return File.ReadAllText(TracePath);
+        }
+
+        /// <summary>Waits until the stand-in has received the trace line, e.g. "CMD 5001".</summary>
+        public void WaitTrace(string line)
+        {
+            WaitUntil(() => Trace().Contains(line + "\n"));
+        }
+
+        /// <summary>Raises a mouse event of the control as the left button would (OnMouseDown, ...).</summary>
+        public void Mouse(string name, string ev, int x = 1, int y = 1)
+        {
+            Control c = Find(name);
+            MethodInfo m = typeof(Control).GetMethod("On" + ev, BindingFlags.NonPublic | BindingFlags.Instance);
+            UI(() => m.Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) }));
+        }
+
+        public void Click(string name, int x = 1, int y = 1)
+        {
+            Mouse(name, "MouseDown", x, y);
+            Mouse(name, "MouseUp", x, y);
+        }
+
+        public static void WaitUntil(Func<bool> condition, int timeoutMs = 15000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting");
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>Ends the program with its Exit button and waits for its UI thread.</summary>
+        public bool Exit()
+        {
+            Mouse("btnExit", "MouseClick");
+            return ui.Join(15000);
+        }
+
+        public void Dispose()
+        {
+            if (ui.IsAlive && Form != null && Form.IsHandleCreated)
+            {
+                try
+                {
+                    Exit();
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+            }
+            ui.Join(15000);
+            File.Delete(TracePath);
+        }
+    }
+}
