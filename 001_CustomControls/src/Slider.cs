@@ -14,6 +14,7 @@ namespace CustomControls
         /// <summary>
         /// スライダー移動中画像
         /// </summary>
+        [XmlIgnore]
         public Bitmap SelectedImage = null;
         /// <summary>
         /// 選択状態画像
@@ -39,6 +40,13 @@ namespace CustomControls
                     this.SelectedImage.MakeTransparent(selectedImageParam.TransparentColor);
                 }
             }
+        }
+
+        /// <summary>
+        /// 空のコンストラクタ
+        /// </summary>
+        public ImageSliderItem()
+        {
         }
 
         /// <summary>

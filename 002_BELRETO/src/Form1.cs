@@ -237,7 +237,7 @@ namespace BELRETO
             // snapshots resume data while the device reports PLAY. Setting mainThreadExitFlag ends
             // the loop after the current sleep.
             while (!mainThreadExitFlag) {
-                if (this.Visible) {
+                if (this.Visible && this.IsHandleCreated) {
                     // The delegate is built once and reused for every pass. It captures count, so
                     // the counter survives between Invoke calls.
                     if (voidFuncDel == null) {
@@ -981,6 +981,7 @@ namespace BELRETO
                 if (this.resumeMode) {
                     if (this.resumeInfo != null) {
                         odenCtrl.CommandQue.Add(new OdenCommand("setResumeInfo", this.resumeInfo));
+                        odenCtrl.CommandQue.Add(new OdenCommand("cmdPlayResume", null));
                     } else {
                         odenCtrl.CommandQue.Add(new OdenCommand("cmdPlay", null));
                     }
@@ -1647,9 +1648,9 @@ namespace BELRETO
         }
 
         /// <summary>
-        /// フォームが閉じられた時に、
+        /// フォームが閉じられる時に、(Application.Exit raises FormClosing on Mono, but not FormClosed)
         /// </summary>
-        private void Form1_FormClosed(object sender, FormClosedEventArgs e)
+        private void Form1_FormClosed(object sender, FormClosingEventArgs e)
         {
             // Only the older of the two snapshots is written to the file, and only while resume is
             // on.
@@ -1977,7 +1978,7 @@ namespace BELRETO
             this.Name = "Form1";
             this.Text = "Form1";
             this.Load += new System.EventHandler(this.Form1_Load);
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosed);
             this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.panel1_MouseDown);
             this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.panel1_MouseMove);
             this.ResumeLayout(false);

@@ -22,6 +22,7 @@ namespace BELRETO.Tests
         public volatile Form1 Form;
         private readonly Thread ui;
         private readonly ManualResetEvent shown = new ManualResetEvent(false);
+        private string failure;
 
         public FormSession(bool device = true, bool keepResume = false)
         {
@@ -34,17 +35,29 @@ namespace BELRETO.Tests
             Environment.SetEnvironmentVariable("BU94XX_NODEVICE", device ? null : "1");
             ui = new Thread(() =>
             {
-                Form1 form = new Form1();
-                form.Shown += delegate { shown.Set(); };
-                Form = form;
-                Application.Run(form);
+                try
+                {
+                    Form1 form = new Form1();
+                    form.Shown += delegate { shown.Set(); };
+                    Form = form;
+                    Application.Run(form);
+                }
+                catch (Exception e)
+                {
+                    failure = e.ToString();
+                }
             });
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
             if (device)
             {
-                Assert.True(shown.WaitOne(30000), "the window did not open");
+                WaitShown();
             }
+        }
+
+        public void WaitShown()
+        {
+            Assert.True(shown.WaitOne(30000), "the window did not open: " + failure);
         }
 
         public T UI<T>(Func<T> f)
@@ -81,7 +94,11 @@ namespace BELRETO.Tests
         /// <summary>Raises a mouse event of the control as the left button would (OnMouseDown, ...).</summary>
         public void Mouse(string name, string ev, int x = 1, int y = 1)
         {
-            Control c = Find(name);
+            Mouse(Find(name), ev, x, y);
+        }
+
+        public void Mouse(Control c, string ev, int x = 1, int y = 1)
+        {
             MethodInfo m = typeof(Control).GetMethod("On" + ev, BindingFlags.NonPublic | BindingFlags.Instance);
             UI(() => m.Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) }));
         }
@@ -106,6 +123,11 @@ namespace BELRETO.Tests
         public bool Exit()
         {
             Mouse("btnExit", "MouseClick");
+            return WaitEnd();
+        }
+
+        public bool WaitEnd()
+        {
             return ui.Join(15000);
         }
 

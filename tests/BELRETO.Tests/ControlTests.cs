@@ -1,0 +1,256 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using CustomControls;
+using Xunit;
+
+namespace BELRETO.Tests
+{
+    /// <summary>
+    /// The window's controls driving the player stand-in, checked on what the player reports
+    /// back or on its trace.
+    /// </summary>
+    public class ControlTests
+    {
+        private static void Play(FormSession s)
+        {
+            s.Mouse("btnPlay", "MouseDown");
+            FormSession.WaitUntil(() => s.Text("actS1Value") == "31");
+        }
+
+        private static int Db(FormSession s, string label)
+        {
+            return int.Parse(s.Text(label).Replace("db", ""));
+        }
+
+        [Fact]
+        public void PlayPauseResumeAndStop()
+        {
+            using (FormSession s = new FormSession())
+            {
+                Play(s);
+                string trace = s.Trace();
+                Assert.InRange(trace.IndexOf("CMD 5400\n"), 0, trace.IndexOf("CMD 5001\n"));
+
+                s.Mouse("btnPlay", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actS1Value") == "32");
+                Play(s);
+
+                s.Mouse("btnStop", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actS1Value") == "34");
+                trace = s.Trace();
+                Assert.InRange(trace.IndexOf("READ 2A,5F09\n"), 0, trace.IndexOf("CMD 5003\n"));
+            }
+        }
+
+        [Fact]
+        public void FastForwardAndBackSkipOnAShortPressAndSeekWhileHeld()
+        {
+            using (FormSession s = new FormSession())
+            {
+                Play(s);
+                s.Click("btnFF");
+                FormSession.WaitUntil(() => s.Text("actCurrentFile") == "02 Morning.mp3");
+                s.Click("btnFB");
+                FormSession.WaitUntil(() => s.Text("actCurrentFile") == "01 Blue Night.mp3");
+                s.WaitTrace("CMD 55010100");
+                s.WaitTrace("CMD 55020100");
+
+                s.Mouse("btnFF", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actS5Value") == "04");
+                FormSession.WaitUntil(() => ScreenTests.ModeIcon(s) == Color.FromArgb(0x30, 0x30, 0xC0));
+                s.Mouse("btnFF", "MouseUp");
+                FormSession.WaitUntil(() => s.Text("actS5Value") == "00");
+
+                s.Mouse("btnFB", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actS5Value") == "08");
+                FormSession.WaitUntil(() => ScreenTests.ModeIcon(s) == Color.FromArgb(0xC0, 0x30, 0xC0));
+                s.Mouse("btnFB", "MouseUp");
+                FormSession.WaitUntil(() => s.Text("actS5Value") == "00");
+                Assert.Equal("01 Blue Night.mp3", s.Text("actCurrentFile"));
+            }
+        }
+
+        [Fact]
+        public void FolderAndTenJumpsAndDeviceChange()
+        {
+            using (FormSession s = new FormSession())
+            {
+                Play(s);
+                s.Mouse("btnFolderP", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actCurrentFolder") == "J-Pop");
+                s.Mouse("btnFolderM", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actCurrentFile") == "01 Blue Night.mp3");
+                s.Mouse("btn10P", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actCurrentFile") == "03 海.m4a");
+                s.Mouse("btn10M", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actCurrentFile") == "01 Blue Night.mp3");
+                s.Mouse("btnFolderM", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actCurrentFolder") == "Live");
+
+                s.Mouse("btnDeviceChange", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actCurrentFile") == "01 Prelude.mp3");
+                FormSession.WaitUntil(() => s.Text("actFileCount") == "00002");
+                Assert.Equal(ColorTranslator.FromHtml("#606060"), s.UI(() => ((ActiveLabel)s.Find("actMediaUSB")).ForeColor));
+                foreach (string cmd in new[] { "55030100", "55040100", "55050100", "55060100", "5008" })
+                {
+                    s.WaitTrace("CMD " + cmd);
+                }
+            }
+        }
+
+        [Fact]
+        public void PlayVolumeStepsRepeatsAndFollowsTheBar()
+        {
+            using (FormSession s = new FormSession())
+            {
+                s.Click("btnVolumeUp");
+                Assert.Equal("-28db", s.Text("actPlayVolume"));
+                s.WaitTrace("CMD 5311");
+
+                s.Mouse("btnVolumeDown", "MouseDown");
+                FormSession.WaitUntil(() => Db(s, "actPlayVolume") <= -40);
+                s.Mouse("btnVolumeDown", "MouseUp");
+                int held = Db(s, "actPlayVolume");
+                Thread.Sleep(500);
+                Assert.Equal(held, Db(s, "actPlayVolume"));
+
+                s.Mouse("volPlayVolume", "MouseDown", 26, 5);
+                Assert.Equal("-52db", s.Text("actPlayVolume"));
+                s.Mouse("volPlayVolume", "MouseMove", 51, 5);
+                s.Mouse("volPlayVolume", "MouseUp", 51, 5);
+                Assert.Equal("-42db", s.Text("actPlayVolume"));
+                s.WaitTrace("CMD 530A");
+            }
+        }
+
+        [Fact]
+        public void TrickPlayVolumeStepsRepeatsAndFollowsTheBar()
+        {
+            using (FormSession s = new FormSession())
+            {
+                s.Click("btnTrickPlayVolumeDown");
+                Assert.Equal("-6db", s.Text("actTrickPlayVolume"));
+                s.WaitTrace("CMD 5B010300");
+
+                s.Mouse("btnTrickPlayVolumeUp", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actTrickPlayVolume") == "0db");
+                s.Mouse("btnTrickPlayVolumeUp", "MouseUp");
+                s.WaitTrace("CMD 5B010000");
+
+                s.Mouse("volTrickPlayVolume", "MouseDown", 19, 5);
+                s.Mouse("volTrickPlayVolume", "MouseUp", 19, 5);
+                Assert.Equal("-28db", s.Text("actTrickPlayVolume"));
+                s.WaitTrace("CMD 5B010E00");
+            }
+        }
+
+        [Fact]
+        public void TrickPlaySliderSendsTheComputedOrTheThemesTimes()
+        {
+            using (FormSession s = new FormSession())
+            {
+                s.Mouse("sldTrickPlay", "MouseDown", 85, 5);
+                s.Mouse("sldTrickPlay", "MouseUp", 85, 5);
+                s.WaitTrace("CMD 5B002C013408");
+                s.Mouse("sldTrickPlay", "MouseDown", 125, 5);
+                s.Mouse("sldTrickPlay", "MouseUp", 125, 5);
+                s.WaitTrace("CMD 5B00C8007017");
+            }
+        }
+
+        [Fact]
+        public void EqualizerBassAndPlayModeGroupsSendTheirCommands()
+        {
+            using (FormSession s = new FormSession())
+            {
+                s.Click("rdoEquJazz");
+                s.WaitTrace("CMD 5202");
+                s.Click("rdoBassLow");
+                s.WaitTrace("CMD 520A");
+                s.Click("rdoBassHigh");
+                s.WaitTrace("CMD 520F");
+                s.Click("rdoPlaymodeRandom");
+                FormSession.WaitUntil(() => s.Text("actS4Value") == "04");
+            }
+        }
+
+        [Fact]
+        public void ClickingATrackLabelTogglesItsScrolling()
+        {
+            using (FormSession s = new FormSession())
+            {
+                Play(s);
+                FormSession.WaitUntil(() => s.Text("actTitle") == "Blue Night");
+                ActiveLabel title = (ActiveLabel)s.Find("actTitle");
+                s.Mouse("actTitle", "MouseClick");
+                Assert.Equal(ActiveLabel.StetusValue.Scroll, title.Status);
+                s.Mouse("actTitle", "MouseClick");
+                FormSession.WaitUntil(() => title.Status == ActiveLabel.StetusValue.Normal, 500);
+            }
+        }
+
+        [Fact]
+        public void MenuOpensAndItsExitItemStopsThePlayerAndEndsTheProgram()
+        {
+            using (FormSession s = new FormSession())
+            {
+                Play(s);
+                s.Mouse("btnBranoria", "MouseClick");
+                FieldInfo field = typeof(Form1).GetField("contextMenuStrip1", BindingFlags.NonPublic | BindingFlags.Instance);
+                ContextMenuStrip menu = (ContextMenuStrip)field.GetValue(s.Form);
+                FormSession.WaitUntil(() => s.UI(() => menu.Visible));
+
+                s.UI(() => menu.Items[2].PerformClick());
+                Assert.True(s.WaitEnd());
+                s.WaitTrace("CMD 5003");
+            }
+        }
+
+        [Fact]
+        public void DraggingTheBackgroundMovesTheWindow()
+        {
+            using (FormSession s = new FormSession())
+            {
+                Point start = s.UI(() => s.Form.Location);
+                s.UI(() => s.Form.Capture = true);
+                s.Mouse(s.Form, "MouseDown", 10, 10);
+                s.Mouse(s.Form, "MouseMove", 30, 25);
+                FormSession.WaitUntil(() => s.UI(() => s.Form.Location) == new Point(start.X + 20, start.Y + 15));
+            }
+        }
+
+        [Fact]
+        public void ResumePlaysTheSavedFileNearTheSavedPositionAndOffPlaysPlainly()
+        {
+            using (FormSession s = new FormSession())
+            {
+                Play(s);
+                s.Click("btnFF");
+                FormSession.WaitUntil(() => s.Text("actPlayTimeS1") == "7" && s.Text("actCurrentFile") == "02 Morning.mp3");
+                Assert.True(s.Exit());
+            }
+            Assert.True(File.Exists("res.bin"));
+
+            using (FormSession s = new FormSession(keepResume: true))
+            {
+                Assert.True(s.UI(() => ((ImageRadioButton)s.Find("rdoResumeOn")).Checked));
+                s.Mouse("btnPlay", "MouseDown");
+                s.WaitTrace("CMD 5148");
+                FormSession.WaitUntil(() => s.Text("actCurrentFile") == "02 Morning.mp3");
+                Assert.True(int.Parse(s.Text("actPlayTimeS10") + s.Text("actPlayTimeS1")) >= 5);
+
+                s.Mouse("btnStop", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actS1Value") == "34");
+                s.Click("rdoResumeOff");
+                int seen = s.Trace().Length;
+                Play(s);
+                Assert.Contains("CMD 5001\n", s.Trace().Substring(seen));
+                Assert.DoesNotContain("CMD 5141", s.Trace().Substring(seen));
+            }
+        }
+    }
+}
