@@ -1648,7 +1648,8 @@ namespace BELRETO
         }
 
         /// <summary>
-        /// フォームが閉じられる時に、(Application.Exit raises FormClosing on Mono, but not FormClosed)
+        /// フォームが閉じられる時に、
+        /// Hooked to FormClosing, because Mono's Application.Exit raises FormClosing but not FormClosed.
         /// </summary>
         private void Form1_FormClosed(object sender, FormClosingEventArgs e)
         {

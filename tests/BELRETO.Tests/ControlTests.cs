@@ -215,11 +215,15 @@ namespace BELRETO.Tests
         {
             using (FormSession s = new FormSession())
             {
-                Point start = s.UI(() => s.Form.Location);
-                s.UI(() => s.Form.Capture = true);
-                s.Mouse(s.Form, "MouseDown", 10, 10);
-                s.Mouse(s.Form, "MouseMove", 30, 25);
-                FormSession.WaitUntil(() => s.UI(() => s.Form.Location) == new Point(start.X + 20, start.Y + 15));
+                Point[] moved = s.UI(() =>
+                {
+                    Point from = s.Form.Location;
+                    s.Form.Capture = true;
+                    s.Mouse(s.Form, "MouseDown", 10, 10);
+                    s.Mouse(s.Form, "MouseMove", 30, 25);
+                    return new[] { from, s.Form.Location };
+                });
+                Assert.Equal(new Point(moved[0].X + 20, moved[0].Y + 15), moved[1]);
             }
         }
 
