@@ -17,7 +17,6 @@
 #define IOCTL(index, method) ((0x22u << 16) | ((0x800u + (index)) << 2) | (method))
 #define IOCTL_VENDOR_REQUEST IOCTL(5, 0)
 #define IOCTL_ANCHOR_DOWNLOAD IOCTL(7, 0)
-#define IOCTL_RESETPIPE IOCTL(13, 1)
 #define IOCTL_GET_STRING_DESCRIPTOR IOCTL(17, 0)
 #define IOCTL_BULK_READ IOCTL(19, 2)
 #define IOCTL_BULK_WRITE IOCTL(20, 1)
@@ -147,7 +146,6 @@ int DeviceIoControl(void *handle, uint32_t code, void *in, uint32_t in_size, voi
     }
     case IOCTL_VENDOR_REQUEST:
     case IOCTL_ANCHOR_DOWNLOAD:
-    case IOCTL_RESETPIPE:
         return 1;
     case IOCTL_BULK_WRITE:
         if (pipe != 0 || out_size < PACKET) {

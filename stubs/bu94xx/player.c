@@ -25,8 +25,6 @@
 
 enum { USB = 0, SD = 1 };
 enum { STOPPED, PLAYING, PAUSED };
-/* repeat/random byte, as STS4 */
-enum { REPFOL = 0x01, REP1 = 0x02, RANDOM = 0x04, RPT_OFF = 0x08 };
 
 typedef struct {
     int medium;
@@ -53,7 +51,6 @@ struct player {
     int sel_id3, sel_toc;
     uint8_t name[NAME_SIZE];    /* 5E20, word-swapped */
     uint8_t resume[RESUME_SIZE];
-    unsigned seed;
     FILE *trace;
 };
 
@@ -215,7 +212,6 @@ player_t *player_new(void)
     p->state = STOPPED;
     p->volume = 16;
     p->last_ms = now_ms();
-    p->seed = (unsigned)p->last_ms;
     return p;
 }
 
@@ -233,28 +229,10 @@ static void select_track(player_t *p, int idx)
     p->pos_ms = 0;
 }
 
+/* At the end of a track the next one on the medium plays (the repeat byte is only reported). */
 static void track_end(player_t *p)
 {
-    int k = rank(p, p->cur);
-    int next = nth(p, p->medium, k + 1);
-
-    p->pos_ms = 0;
-    if (p->repeat & REP1) {
-        return;
-    }
-    if (p->repeat & RANDOM) {
-        next = nth(p, p->medium, k + 1 + rand_r(&p->seed) % count_in(p, p->medium));
-    } else if ((p->repeat & REPFOL) && folder_no(p, next) != folder_no(p, p->cur)) {
-        while (k > 0 && folder_no(p, nth(p, p->medium, k - 1)) == folder_no(p, p->cur)) {
-            k--;
-        }
-        next = nth(p, p->medium, k);
-    } else if ((p->repeat & RPT_OFF) && k == count_in(p, p->medium) - 1) {
-        p->state = STOPPED;
-        p->seek = 0;
-        return;
-    }
-    select_track(p, next);
+    select_track(p, nth(p, p->medium, rank(p, p->cur) + 1));
 }
 
 /* Moves the play position on by the time passed; seeking plays play_time and skips skip_time. */
