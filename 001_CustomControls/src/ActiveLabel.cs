@@ -390,14 +390,16 @@ namespace CustomControls
             switch (this.AppearStyle)
             {
                 case AppearStyles.Normal:
-                    // With no animation, the next text replaces the current one at once and no
-                    // PushOutComplete is raised.
+                    // With no animation, the next text replaces the current one at once and
+                    // PushOutComplete is raised right after the swap.
                     Text = NextText;
                     NextText = null;
                     nextTextDraw.X = 0;
                     nextTextDraw.Y = 0;
                     this.textColor = ForeColor;
                     this.nextTextColor = ForeColor;
+                    if (this.PushOutComplete != null)
+                        this.PushOutComplete(this, EventArgs.Empty);
                     break;
                 case AppearStyles.Vertical:
                     Status = StetusValue.Appear;

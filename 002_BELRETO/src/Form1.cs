@@ -655,6 +655,7 @@ namespace BELRETO
             // Resume starts at index 0 when a resume file was loaded, and at index 1 otherwise.
             // This must run after the group has been filled.
             this.grpResumeMode.CheckedIndex = (this.resumeInfo == null) ? 1 : 0;
+            this.resumeMode = (this.resumeInfo != null);
         }
 
         /// <summary>

@@ -51,6 +51,8 @@ struct player {
     int sel_id3, sel_toc;
     uint8_t name[NAME_SIZE];    /* 5E20, word-swapped */
     uint8_t resume[RESUME_SIZE];
+    double change_end;          /* end of a device change in progress, 0 for none */
+    int change_state;           /* state to go on in after it */
     FILE *trace;
 };
 
@@ -241,6 +243,13 @@ static void advance(player_t *p)
     double now = now_ms();
     double rate = 1.0;
 
+    if (p->change_end > 0 && now >= p->change_end) {
+        p->change_end = 0;
+        p->medium = 1 - p->medium;
+        select_track(p, nth(p, p->medium, 0));
+        p->seek = 0;
+        p->state = p->change_state;
+    }
     if (p->seek != 0) {
         rate = p->play_time > 0 ? (p->play_time + p->seek * p->skip_time) / (double)p->play_time : 4.0 * p->seek;
     }
@@ -370,10 +379,12 @@ void player_command(player_t *p, const uint8_t *c, int len)
             p->state = STOPPED;
             p->pos_ms = 0;
             p->seek = 0;
-        } else if (c[1] == 0x08 && count_in(p, 1 - p->medium) > 0) {
-            p->medium = 1 - p->medium;
-            select_track(p, nth(p, p->medium, 0));
-            p->seek = 0;
+        } else if (c[1] == 0x08 && count_in(p, 1 - p->medium) > 0 && p->change_end == 0) {
+            /* Both media inserted: about a second in the change state (see status()), then the
+             * other medium's first track, in the state the player was in (advance()). */
+            p->change_state = p->state;
+            p->change_end = now_ms() + 1000;
+            p->state = STOPPED;
         }
         break;
     case 0x51:
@@ -435,6 +446,11 @@ static void status(const player_t *p, uint8_t *s)
     s[3] = p->repeat;
     s[4] = t->codec | (p->seek < 0 ? 0x08 : 0) | (p->seek > 0 ? 0x04 : 0);
     s[5] = p->volume;
+    if (p->change_end > 0) {
+        /* Changing device: both media inserted, no file, media or play device, nothing to fetch. */
+        s[1] = 0xC0;
+        s[2] = 0;
+    }
 }
 
 void player_read(player_t *p, const uint8_t *reg, int n, uint8_t *out)
@@ -457,7 +473,7 @@ void player_read(player_t *p, const uint8_t *reg, int n, uint8_t *out)
         from = reg[1];
     } else if (reg[0] == 0x5F && reg[1] == 0x00) {
         status(p, buf);
-    } else if (reg[0] == 0x5F && reg[1] == 0x01) {
+    } else if (reg[0] == 0x5F && reg[1] == 0x01 && p->change_end == 0) {
         int sec = (int)(p->pos_ms / 1000);
         int m = sec / 60 % 100, s = sec % 60;
         put16(buf, folder_no(p, p->cur));

@@ -41,8 +41,6 @@ namespace BELRETO.Tests
 
                 s.Mouse("btnStop", "MouseDown");
                 FormSession.WaitUntil(() => s.Text("actS1Value") == "34");
-                trace = s.Trace();
-                Assert.InRange(trace.IndexOf("READ 2A,5F09\n"), 0, trace.IndexOf("CMD 5003\n"));
             }
         }
 
@@ -88,11 +86,10 @@ namespace BELRETO.Tests
                 FormSession.WaitUntil(() => s.Text("actCurrentFile") == "03 海.m4a");
                 s.Mouse("btn10M", "MouseDown");
                 FormSession.WaitUntil(() => s.Text("actCurrentFile") == "01 Blue Night.mp3");
-                s.Mouse("btnFolderM", "MouseDown");
-                FormSession.WaitUntil(() => s.Text("actCurrentFolder") == "Live");
 
                 s.Mouse("btnDeviceChange", "MouseDown");
-                FormSession.WaitUntil(() => s.Text("actCurrentFile") == "01 Prelude.mp3");
+                FormSession.WaitUntil(() => ScreenTests.ModeIcon(s) == Color.FromArgb(0x30, 0xC0, 0xC0));
+                FormSession.WaitUntil(() => s.Text("actCurrentFolder") == "Classic" && s.Text("actCurrentFile") == "01 Prelude.mp3");
                 FormSession.WaitUntil(() => s.Text("actFileCount") == "00002");
                 Assert.Equal(ColorTranslator.FromHtml("#606060"), s.UI(() => ((ActiveLabel)s.Find("actMediaUSB")).ForeColor));
                 foreach (string cmd in new[] { "55030100", "55040100", "55050100", "55060100", "5008" })
@@ -141,8 +138,7 @@ namespace BELRETO.Tests
                 s.Mouse("btnTrickPlayVolumeUp", "MouseUp");
                 s.WaitTrace("CMD 5B010000");
 
-                s.Mouse("volTrickPlayVolume", "MouseDown", 19, 5);
-                s.Mouse("volTrickPlayVolume", "MouseUp", 19, 5);
+                s.Click("volTrickPlayVolume", 19, 5);
                 Assert.Equal("-28db", s.Text("actTrickPlayVolume"));
                 s.WaitTrace("CMD 5B010E00");
             }
@@ -153,11 +149,9 @@ namespace BELRETO.Tests
         {
             using (FormSession s = new FormSession())
             {
-                s.Mouse("sldTrickPlay", "MouseDown", 85, 5);
-                s.Mouse("sldTrickPlay", "MouseUp", 85, 5);
+                s.Click("sldTrickPlay", 85, 5);
                 s.WaitTrace("CMD 5B002C013408");
-                s.Mouse("sldTrickPlay", "MouseDown", 125, 5);
-                s.Mouse("sldTrickPlay", "MouseUp", 125, 5);
+                s.Click("sldTrickPlay", 125, 5);
                 s.WaitTrace("CMD 5B00C8007017");
             }
         }
@@ -190,6 +184,18 @@ namespace BELRETO.Tests
                 Assert.Equal(ActiveLabel.StetusValue.Scroll, title.Status);
                 s.Mouse("actTitle", "MouseClick");
                 FormSession.WaitUntil(() => title.Status == ActiveLabel.StetusValue.Normal, 500);
+            }
+        }
+
+        [Fact]
+        public void ATrackTextWiderThanItsLabelScrollsByItself()
+        {
+            using (FormSession s = new FormSession(media: "USB|Long|01 Long.mp3|MP3|200|SHIFT_JIS|春の海辺で聴いた遠い日の歌と夏の終わりに見た星空の記憶|A|B\n"))
+            {
+                Play(s);
+                FormSession.WaitUntil(() => s.Text("actTitle").StartsWith("春の海辺"));
+                ActiveLabel title = (ActiveLabel)s.Find("actTitle");
+                FormSession.WaitUntil(() => title.Status == ActiveLabel.StetusValue.Scroll, 6500);
             }
         }
 
@@ -228,10 +234,26 @@ namespace BELRETO.Tests
         }
 
         [Fact]
-        public void ResumePlaysTheSavedFileNearTheSavedPositionAndOffPlaysPlainly()
+        public void ResumeStartsOffWithoutResBinAndOnPlaysTheSavedFileNearTheSavedPosition()
         {
             using (FormSession s = new FormSession())
             {
+                Assert.True(s.UI(() => ((ImageRadioButton)s.Find("rdoResumeOff")).Checked));
+                Play(s);
+                FormSession.WaitUntil(() => s.Text("actPlayTimeS1") == "2");
+                s.Mouse("btnStop", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actS1Value") == "34");
+                int stopped = s.Trace().Length;
+                Play(s);
+                Assert.Contains("CMD 5001\n", s.Trace().Substring(stopped));
+                Assert.DoesNotContain("CMD 5141", s.Trace());
+                Assert.True(s.Exit());
+            }
+            Assert.False(File.Exists("res.bin"));
+
+            using (FormSession s = new FormSession())
+            {
+                s.Click("rdoResumeOn");
                 Play(s);
                 s.Click("btnFF");
                 FormSession.WaitUntil(() => s.Text("actPlayTimeS1") == "7" && s.Text("actCurrentFile") == "02 Morning.mp3");
@@ -249,6 +271,8 @@ namespace BELRETO.Tests
 
                 s.Mouse("btnStop", "MouseDown");
                 FormSession.WaitUntil(() => s.Text("actS1Value") == "34");
+                string trace = s.Trace();
+                Assert.InRange(trace.LastIndexOf("READ 2A,5F09\n"), 0, trace.IndexOf("CMD 5003\n"));
                 s.Click("rdoResumeOff");
                 int seen = s.Trace().Length;
                 Play(s);

@@ -22,9 +22,11 @@ namespace BELRETO.Tests
         public volatile Form1 Form;
         private readonly Thread ui;
         private readonly ManualResetEvent shown = new ManualResetEvent(false);
+        private readonly string mediaPath;
         private string failure;
 
-        public FormSession(bool device = true, bool keepResume = false)
+        /// <param name="media">lines of a media file of the stand-in's own, instead of its default media</param>
+        public FormSession(bool device = true, bool keepResume = false, string media = null)
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             if (!keepResume)
@@ -36,6 +38,12 @@ namespace BELRETO.Tests
             typeof(Form1).GetField("updateing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             Environment.SetEnvironmentVariable("BU94XX_TRACE", TracePath);
             Environment.SetEnvironmentVariable("BU94XX_NODEVICE", device ? null : "1");
+            if (media != null)
+            {
+                mediaPath = Path.GetTempFileName();
+                File.WriteAllText(mediaPath, media);
+            }
+            Environment.SetEnvironmentVariable("BU94XX_MEDIA", mediaPath);
             ui = new Thread(() =>
             {
                 try
@@ -102,14 +110,23 @@ namespace BELRETO.Tests
 
         public void Mouse(Control c, string ev, int x = 1, int y = 1)
         {
-            MethodInfo m = typeof(Control).GetMethod("On" + ev, BindingFlags.NonPublic | BindingFlags.Instance);
-            UI(() => m.Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) }));
+            UI(() => Raise(c, ev, x, y));
         }
 
+        private static void Raise(Control c, string ev, int x, int y)
+        {
+            MethodInfo m = typeof(Control).GetMethod("On" + ev, BindingFlags.NonPublic | BindingFlags.Instance);
+            m.Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+        }
+
+        /// <summary>
+        /// Presses and releases in one UI call, so no move of the display's real pointer reaches a
+        /// control that captured the mouse on the press.
+        /// </summary>
         public void Click(string name, int x = 1, int y = 1)
         {
-            Mouse(name, "MouseDown", x, y);
-            Mouse(name, "MouseUp", x, y);
+            Control c = Find(name);
+            UI(() => { Raise(c, "MouseDown", x, y); Raise(c, "MouseUp", x, y); });
         }
 
         public static void WaitUntil(Func<bool> condition, int timeoutMs = 15000)
@@ -148,6 +165,11 @@ namespace BELRETO.Tests
             }
             ui.Join(15000);
             File.Delete(TracePath);
+            if (mediaPath != null)
+            {
+                Environment.SetEnvironmentVariable("BU94XX_MEDIA", null);
+                File.Delete(mediaPath);
+            }
         }
     }
 }

@@ -98,22 +98,11 @@ namespace BELRETO.Tests
         [Fact]
         public void MediumWithoutTracksIsNotShown()
         {
-            string media = Path.GetTempFileName();
-            File.WriteAllText(media, "SD|Only|01 One.mp3|MP3|60|UTF-8|One|Two|Three\n");
-            Environment.SetEnvironmentVariable("BU94XX_MEDIA", media);
-            try
+            using (FormSession s = new FormSession(media: "SD|Only|01 One.mp3|MP3|60|UTF-8|One|Two|Three\n"))
             {
-                using (FormSession s = new FormSession())
-                {
-                    FormSession.WaitUntil(() => s.Text("actFileCount") == "00001");
-                    Assert.False(s.UI(() => s.Find("actMediaUSB").Visible));
-                    Assert.Equal(Active, LabelColor(s, "actMediaSD"));
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("BU94XX_MEDIA", null);
-                File.Delete(media);
+                FormSession.WaitUntil(() => s.Text("actFileCount") == "00001");
+                Assert.False(s.UI(() => s.Find("actMediaUSB").Visible));
+                Assert.Equal(Active, LabelColor(s, "actMediaSD"));
             }
         }
 
