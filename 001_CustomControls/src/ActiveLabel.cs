@@ -255,14 +255,14 @@ namespace CustomControls
                 // Embedded NUL characters are removed before measuring so they do not affect the
                 // measured size.
                 text = value.Replace("\0", "");
-                // Reading Handle creates the window handle if it does not exist yet. The Graphics
-                // object is never disposed.
+                // Reading Handle creates the window handle if it does not exist yet.
                 Graphics g = Graphics.FromHwnd(this.Handle);
                 GraphicsUnit old = g.PageUnit;
                 g.PageUnit = GraphicsUnit.Pixel;
                 // Measured in pixels so DrawSize can be compared with Width in IsWidthProtrude.
                 DrawSize = g.MeasureString(this.Text,this.Font);
                 g.PageUnit = old;
+                g.Dispose();
             }
         }
         /// <summary>
@@ -363,7 +363,10 @@ namespace CustomControls
             this.Text = param.Text;
             // This measures a second time with default page units, overwriting the pixel-based
             // size from the Text setter.
-            this.DrawSize = Graphics.FromHwnd(this.Handle).MeasureString(this.Text, this.Font);
+            using (Graphics g = Graphics.FromHwnd(this.Handle))
+            {
+                this.DrawSize = g.MeasureString(this.Text, this.Font);
+            }
 
             this.textDraw = new Point(0, 0);
             this.nextTextDraw = new Point(0, 0);
@@ -692,7 +695,7 @@ namespace CustomControls
             if (Status != StetusValue.Normal)
                 return;
             // 文字がなしかの確認
-            if (Text.Length == 0)
+            if (Text == null || Text.Length == 0)
                 return;
             // 状態を変えておく
             Status = StetusValue.Scroll;
@@ -700,9 +703,12 @@ namespace CustomControls
             // 文字列のスクロールはこの中で行う
             scrollStopFlag = false;
 
-            // Reading Handle and Text here assumes a call on the UI thread; Text must not be null
-            // or the Length check above throws.
-            int stringPixelWidth = (int)Graphics.FromHwnd(this.Handle).MeasureString(Text, this.Font).Width;
+            // Reading Handle and Text here assumes a call on the UI thread.
+            int stringPixelWidth;
+            using (Graphics g = Graphics.FromHwnd(this.Handle))
+            {
+                stringPixelWidth = (int)g.MeasureString(Text, this.Font).Width;
+            }
 			// Step is about a tenth of the average character width, at least 1 px; e.g. 300 px
 			// over 10 characters gives 3 px.
 			int deltaX          = stringPixelWidth / (this.Text.Length * 10);
@@ -812,14 +818,20 @@ namespace CustomControls
                     SizeF drawSize = e.Graphics.MeasureString(Text, Font);
                     // Centres vertically by half the height difference; Math.Abs also moves text
                     // taller than the control down, not up.
-                    e.Graphics.DrawString(this.Text, this.Font, new SolidBrush(tmpTextColor),
-                        this.textDraw.X, this.textDraw.Y + Math.Abs(drawSize.Height - Size.Height) / 2);
+                    using (SolidBrush brush = new SolidBrush(tmpTextColor))
+                    {
+                        e.Graphics.DrawString(this.Text, this.Font, brush,
+                            this.textDraw.X, this.textDraw.Y + Math.Abs(drawSize.Height - Size.Height) / 2);
+                    }
                 }
                 if (this.NextText != null && this.NextText.Length > 0)
                 {
                     SizeF drawSize = e.Graphics.MeasureString(NextText, Font);
-                    e.Graphics.DrawString(this.NextText, this.Font, new SolidBrush(tmpNextTextColor),
-                        this.nextTextDraw.X, this.nextTextDraw.Y + Math.Abs(drawSize.Height - Size.Height) / 2);
+                    using (SolidBrush brush = new SolidBrush(tmpNextTextColor))
+                    {
+                        e.Graphics.DrawString(this.NextText, this.Font, brush,
+                            this.nextTextDraw.X, this.nextTextDraw.Y + Math.Abs(drawSize.Height - Size.Height) / 2);
+                    }
                 }
             }
         }

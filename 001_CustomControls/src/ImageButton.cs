@@ -158,16 +158,23 @@ namespace CustomControls
             Graphics g = pevent.Graphics;
             g.Clear(this.BackColor);
             // This copies the part of the parent's background that lies under the control, so it
-            // appears see-through. It needs a parent that has a BackgroundImage.
-            g.DrawImage(this.Parent.BackgroundImage, 
-                new Rectangle(0, 0, this.Width, this.Height), 
-                new Rectangle(this.Left, this.Top, this.Width, this.Height), GraphicsUnit.Pixel);
+            // appears see-through; a parent without a BackgroundImage leaves the back colour.
+            if (this.Parent.BackgroundImage != null)
+            {
+                g.DrawImage(this.Parent.BackgroundImage, 
+                    new Rectangle(0, 0, this.Width, this.Height), 
+                    new Rectangle(this.Left, this.Top, this.Width, this.Height), GraphicsUnit.Pixel);
+            }
 
             // The whole bitmap is stretched into the client area, so the image size and the
-            // control size may differ.
-            g.DrawImage(this.BackgroundImage, 
-                new Rectangle(0, 0, this.Width, this.Height), 
-                0, 0, this.BackgroundImage.Width, this.BackgroundImage.Height, GraphicsUnit.Pixel, imageAttributes);
+            // control size may differ. A button whose images are not set yet draws none.
+            if (this.BackgroundImage != null)
+            {
+                g.DrawImage(this.BackgroundImage, 
+                    new Rectangle(0, 0, this.Width, this.Height), 
+                    0, 0, this.BackgroundImage.Width, this.BackgroundImage.Height, GraphicsUnit.Pixel, imageAttributes);
+            }
+            imageAttributes.Dispose();
         }
     }
 }

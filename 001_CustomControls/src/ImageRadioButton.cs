@@ -150,10 +150,12 @@ namespace CustomControls
                 //連動していないから条件注意
                 if (target.Checked)
                 {
+                    checkedIndex = 0;
                     return checkedIndex;
                 }
                 else
                 {
+                    checkedIndex = -1;
                     return -1;
                 }
             }
@@ -268,8 +270,8 @@ namespace CustomControls
         /// </summary>
         protected bool ToggleForMouseClick()
         {
-            //特殊なケース
-            if (Group.Count == 1)
+            //特殊なケース (グループなしは単独のボタンと同じ)
+            if (Group == null || Group.Count == 1)
             {
                 if (Checked)
                 {
@@ -544,12 +546,19 @@ namespace CustomControls
             // that colour before the parent background is drawn.
             pevent.Graphics.Clear(this.BackColor);
 
-            pevent.Graphics.DrawImage(
-                this.Parent.BackgroundImage, new Rectangle(0, 0, this.Width, this.Height), new Rectangle(this.Left, this.Top, this.Width, this.Height), GraphicsUnit.Pixel);
+            if (this.Parent.BackgroundImage != null)
+            {
+                pevent.Graphics.DrawImage(
+                    this.Parent.BackgroundImage, new Rectangle(0, 0, this.Width, this.Height), new Rectangle(this.Left, this.Top, this.Width, this.Height), GraphicsUnit.Pixel);
+            }
 
-            pevent.Graphics.DrawImage(
-                this.BackgroundImage, new Rectangle(0, 0, this.Width, this.Height),
-                0, 0, this.BackgroundImage.Width, this.BackgroundImage.Height, GraphicsUnit.Pixel, imageAttributes);
+            if (this.BackgroundImage != null)
+            {
+                pevent.Graphics.DrawImage(
+                    this.BackgroundImage, new Rectangle(0, 0, this.Width, this.Height),
+                    0, 0, this.BackgroundImage.Width, this.BackgroundImage.Height, GraphicsUnit.Pixel, imageAttributes);
+            }
+            imageAttributes.Dispose();
         }
     }//ImageRadioButton
 }

@@ -262,14 +262,14 @@ namespace CustomControls
                 {
                     // Copies the part of the parent's background image under this item first, so
                     // the transparent areas of the item image show the parent behind it.
-                    e.Graphics.DrawImage(this.Parent.BackgroundImage, imageItems[n].Size, new Rectangle(this.Left,this.Top, this.Width, this.Height), GraphicsUnit.Pixel);
+                    e.Graphics.DrawImage(this.Parent.BackgroundImage, imageItems[n].Size, new Rectangle(this.Left + imageItems[n].Size.X, this.Top + imageItems[n].Size.Y, imageItems[n].Size.Width, imageItems[n].Size.Height), GraphicsUnit.Pixel);
                     e.Graphics.DrawImage(imageItems[n].Image, imageItems[n].Size);
                  }
              }
              int drawIndex = selectedIndex;
              // The selected image is drawn last so it sits on top of the normal image; an index
-             // outside the array draws nothing.
-             if (drawIndex < 0 || drawIndex >= imageItems.Length)
+             // outside the array or on an empty slot draws nothing.
+             if (drawIndex < 0 || drawIndex >= imageItems.Length || imageItems[drawIndex] == null)
                  return;
              e.Graphics.DrawImage(imageItems[drawIndex].SelectedImage, imageItems[drawIndex].Size);
         }

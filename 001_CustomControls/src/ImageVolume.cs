@@ -296,7 +296,7 @@ namespace CustomControls
         {
             get
             {
-                if (imageItems == null)
+                if (imageItems == null || imageItems[volume] == null)
                 {
                     return null;
                 }
@@ -312,7 +312,7 @@ namespace CustomControls
         {
             get
             {
-                if (imageItems == null)
+                if (imageItems == null || imageItems[volume] == null)
                 {
                     return null;
                 }

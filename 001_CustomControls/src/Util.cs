@@ -29,10 +29,14 @@ namespace CustomControls
                 retBitmap = new Bitmap(imageParam.UseArea.Width, imageParam.UseArea.Height);
             }
             Graphics g = Graphics.FromImage(retBitmap);
-            // Copies UseArea from the source to (0, 0) of the new bitmap. The source bitmap and
-            // its file lock are released only when it is finalized.
+            // Copies UseArea from the source to (0, 0) of the new bitmap, then releases the source
+            // bitmap and its file lock.
             g.DrawImage(baseImage, 0, 0, imageParam.UseArea, GraphicsUnit.Pixel);
             g.Dispose();
+            if (retBitmap != baseImage)
+            {
+                baseImage.Dispose();
+            }
 
             return retBitmap;
         }

@@ -43,7 +43,7 @@ namespace BELRETO
         byte[] lastResumeInfo;
         ThemeData themeData;
 
-        bool mainThreadExitFlag = false;
+        volatile bool mainThreadExitFlag = false;
 
         Thread mainThread;
 
@@ -254,12 +254,20 @@ namespace BELRETO
                                     }
                                 }
                             } catch (Exception) {
+                                // An update cut short must not keep later ones out.
+                                updateing = false;
                             }
                         };
                     }
                     // Invoke blocks this worker until the UI thread has run the refresh. Refreshes
                     // therefore never overlap and never run faster than the UI can process them.
-                    Invoke(voidFuncDel);
+                    // The window can close between the check above and this call; the loop then
+                    // ends on the exit flag.
+                    try {
+                        Invoke(voidFuncDel);
+                    } catch (ObjectDisposedException) {
+                    } catch (InvalidOperationException) {
+                    }
                 }
                 Thread.Sleep(100);
             }
@@ -581,8 +589,9 @@ namespace BELRETO
 
             if (odenCom.getMemory(0x84BD) == 0x00) {
                 odenMode = OdenMode.MODE3;
+            } else {
+                odenMode = OdenMode.MODE2;
             }
-            odenMode = OdenMode.MODE2;
 
             //デバイスの割り込みをクリアする
             odenCom.getSigChange();
@@ -825,24 +834,24 @@ namespace BELRETO
                 OdenControler.Unlock();
             }
 
-            // The first matching test wins, so the order of these tests decides the result when
-            // several bits match.
-            if (this.bitTest(eqMode, 1)) {
+            // The low three bits hold the preset (1 POPS .. 5 R&B) and bit 3 the bass boost, as in
+            // the 52xx commands; 15 is the HIGH bass boost, which has no preset.
+            if ((eqMode & 0x07) == 1) {
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoEquPops"];
-            } else if (this.bitTest(eqMode, 2)) {
+            } else if ((eqMode & 0x07) == 2) {
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoEquJazz"];
-            } else if (this.bitTest(eqMode, 3)) {
+            } else if ((eqMode & 0x07) == 3) {
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoEquRock"];
-            } else if (this.bitTest(eqMode, 4)) {
+            } else if ((eqMode & 0x07) == 4) {
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoEquClassic"];
-            } else if (this.bitTest(eqMode, 5)) {
+            } else if ((eqMode & 0x07) == 5) {
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoRnB"];
             } else {
                 //デフォルトはFLAT
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoEquFlat"];
             }
 
-            if (this.bitTest(eqMode, 8)) {
+            if (this.bitTest(eqMode, 8) && eqMode != 15) {
                 this.grpBassBoost.CheckedButton = (ImageRadioButton)this.Controls["rdoBassLow"];
 
             } else if (this.bitTest(eqMode, 15)) {
@@ -1705,8 +1714,8 @@ namespace BELRETO
             if (updateing) {
                 return;
             }
-            // From here to the end of the method the flag stays set. It is cleared only when the
-            // method runs to its last line.
+            // From here to the end of the method the flag stays set. It is cleared on the last line,
+            // or by MainThreadProc when an exception cuts the update short.
             updateing = true;
 
             ModeIconDraw();

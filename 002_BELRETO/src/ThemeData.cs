@@ -67,7 +67,7 @@ namespace BELRETO {
             XmlSerializer serializer = null;
             try {
                 serializer = new XmlSerializer(typeof(ThemeData));
-                using(FileStream s = new FileStream(filename, System.IO.FileMode.Open)) {
+                using(FileStream s = new FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read)) {
                     // The "as" cast gives null rather than throwing if the root object is not a
                     // ThemeData.
                     data = serializer.Deserialize(s) as ThemeData;

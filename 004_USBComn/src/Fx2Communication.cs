@@ -145,6 +145,7 @@ namespace USBComn
 			// ドライバオブジェクト生成
 			m_USB = new FxControl.USBDevice();
 			if( !m_USB.Init() ) {
+				m_USB.Term();
 				throw( new Exception("USB デバイスがオープンできません") );
 			}
 			// コマンド転送用オブジェクト生成
@@ -410,7 +411,11 @@ namespace USBComn
 					lenWk = head1;
 				}
 	
-				m_hResPIPE.Read( resBuf, 64 );
+				// 読めない、またはタイムアウト・エラー応答なら中断する
+				if (m_hResPIPE.Read( resBuf, 64 ) == 0 || resBuf[1] == ID_TOUT || resBuf[1] == ID_ERR)
+				{
+					throw( new Exception("レスポンスが取得できません") );
+				}
 				if (resBuf[1] == 0)
 				{
 					int i = 2;		//plus data start position
@@ -806,7 +811,7 @@ namespace USBComn
 
 					result = DeviceIoControl( m_hUSB,
 											  IOCTL_Ezusb_RESETPIPE,
-											  (void*)p,
+											  &p,
 											  (uint)Marshal.SizeOf(p),
 											  null, 
 											  0, 

@@ -80,7 +80,7 @@ namespace USBComn
 
         public byte[] getClust()
         {
-            return ReadCommand(m_CMD_EXEC_READ_CLUST);
+            return ReadCommand(m_CMD_READ_CLUST);
         }
 
         public byte[] getFolderInfo()
@@ -525,7 +525,7 @@ namespace USBComn
         protected string m_CMD_READ_PRECOM = "01,5E07";
         protected string m_CMD_BUFF_READ_NAME = "40,5E20";
 
-        protected string m_CMD_SET_MEMOP = "5D00";
+        protected string m_CMD_SET_MEMOP = "5D00{0}";
         protected string m_CMD_EXEC_MEMOP = "5D01";
         protected string m_CMD_BUFF_READ_MEM = "04,5E7C";
 

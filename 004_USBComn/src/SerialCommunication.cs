@@ -40,6 +40,9 @@ namespace USBComn
             m_port.BaudRate = int.Parse(s.baudrate);
 
             m_port.NewLine = "\n";
+            // A jig that does not answer ends a read with TimeoutException, which fakeReadLine
+            // turns into an empty reply.
+            m_port.ReadTimeout = 1000;
         }
 
         public override void open()
@@ -186,14 +189,15 @@ namespace USBComn
 
             byte[] ret;
 
-            // Repeats the name request while getPrecom reports 1, which may mean the fetch has not
-            // finished.
+            // Repeats the name request while the precompile flag reports 1, which may mean the
+            // fetch has not finished. The flag is read here directly, because getPrecom would turn
+            // polling back on inside the loop.
             do
             {
                 SendCommand(cmd);
                 Thread.Sleep(100);
                 ret = ReadCommand(m_CMD_BUFF_READ_NAME);
-            } while (getPrecom() == 1);
+            } while (ReadCommand(m_CMD_READ_PRECOM)[0] == 1);
 
             setPolling(true);
 

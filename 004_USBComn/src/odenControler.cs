@@ -133,6 +133,8 @@ namespace USBComn
 
 
             threadIsLive = true;
+            // Set before the thread runs, so a Stop right after Start is not undone by the thread.
+            activeFlag = true;
             joinThread = new Thread(this.MainThread);
             joinThread.Start();
         }
@@ -166,7 +168,6 @@ namespace USBComn
         /// </summary>
         private void MainThread()
         {
-            activeFlag = true;
             while (activeFlag == true)
             {
                 // 新規の処理
@@ -186,7 +187,14 @@ namespace USBComn
                 }
                 else
                 {
-                    GetStatus();
+                    try
+                    {
+                        GetStatus();
+                    }
+                    catch (Exception)
+                    {
+                        // 機器が応答しない: 次の周期で取り直す (LastUpdateTime は進まない)
+                    }
                     ThreadSleep(5); // 50ms * 5 == 250ミリ秒
                 }
 
@@ -217,15 +225,15 @@ namespace USBComn
             // ステータスを押し出す
             statusInfo.PushOut();
 
-            // 最終更新時間
-            statusInfo.LastUpdateTime = DateTime.Now;
-
             // ステータスの取得
             byte[] rcvStatus = null;
             lock (lockObject)
             {
                 rcvStatus = this.odenComn.getStatus();
             }
+
+            // 最終更新時間
+            statusInfo.LastUpdateTime = DateTime.Now;
 
             if (rcvStatus != null)
             {

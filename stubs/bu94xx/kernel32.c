@@ -7,6 +7,7 @@
  *           11 n 40 <reg>      read n bytes of the selected register
  *           70 ...             interrupt status (none pending)
  *   pipe 1  response packets  xx 00 <up to 62 data bytes>; byte 1 not 0 means "nothing yet"
+ *           11 9E              time-out: the player does not answer, while $BU94XX_NOANSWER is set
  */
 #include "player.h"
 
@@ -90,6 +91,9 @@ static void bulk_write(device_t *d, const uint8_t *b)
         if (!(len == 2 && (c[0] == 0x5E || (c[0] == 0x5F && (c[1] < 0x04 || c[1] > 0x08))))) {
             player_command(d->player, c, len);
         }
+    } else if (b[0] == 0x11 && getenv("BU94XX_NOANSWER") != NULL) {
+        uint8_t packet[PACKET] = { 0x11, 0x9E };
+        push(d, packet);
     } else if (b[0] == 0x11) {
         uint8_t data[256];
         player_read(d->player, d->reg, len, data);

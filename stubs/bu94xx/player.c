@@ -6,6 +6,8 @@
  *   medium(USB|SD)|folder|file|codec(MP3|WMA|AAC)|seconds|tag encoding|title|artist|album
  * Tag encodings: ISO-8859-1, SHIFT_JIS, UTF-16 (with BOM), UTF-16BE, UTF-8; empty for no tags.
  * $BU94XX_TRACE names a file to which every command and register read is appended.
+ * Memory (5D00 address, 5D01 read into 5E7C): only the mode byte at 84BD is kept, 1 (MODE2), or
+ * 0 (MODE3) when $BU94XX_MODE3 is set; every other address reads 0.
  */
 #include "player.h"
 
@@ -51,6 +53,8 @@ struct player {
     int sel_id3, sel_toc;
     uint8_t name[NAME_SIZE];    /* 5E20, word-swapped */
     uint8_t resume[RESUME_SIZE];
+    int mem_addr;               /* 5D00 */
+    uint8_t mem[4];             /* 5E7C, filled by 5D01 */
     double change_end;          /* end of a device change in progress, 0 for none */
     int change_state;           /* state to go on in after it */
     FILE *trace;
@@ -422,6 +426,15 @@ void player_command(player_t *p, const uint8_t *c, int len)
             p->attenuation = c[2];
         }
         break;
+    case 0x5D:
+        if (c[1] == 0x00 && len >= 4) {
+            p->mem_addr = c[2] | c[3] << 8;
+        } else if (c[1] == 0x01) {
+            for (int i = 0; i < 4; i++) {
+                p->mem[i] = p->mem_addr + i == 0x84BD && getenv("BU94XX_MODE3") == NULL;
+            }
+        }
+        break;
     case 0x5F:
         if (c[1] >= 0x04 && c[1] <= 0x08) {
             fetch_name(p, c[1]);
@@ -470,6 +483,7 @@ void player_read(player_t *p, const uint8_t *reg, int n, uint8_t *out)
         put32(buf + 0x18, count_in(p, SD));
         buf[0x1C] = t->tag_code;
         memcpy(buf + 0x20, p->name, NAME_SIZE);
+        memcpy(buf + 0x7C, p->mem, sizeof p->mem);
         from = reg[1];
     } else if (reg[0] == 0x5F && reg[1] == 0x00) {
         status(p, buf);

@@ -15,10 +15,15 @@ namespace BELRETO.Tests
     /// </summary>
     public class ControlTests
     {
-        private static void Play(FormSession s)
+        private static void Play(FormSession s, string status = "31")
         {
             s.Mouse("btnPlay", "MouseDown");
-            FormSession.WaitUntil(() => s.Text("actS1Value") == "31");
+            FormSession.WaitUntil(() => s.Text("actS1Value") == status);
+        }
+
+        private static bool Checked(FormSession s, string radio)
+        {
+            return s.UI(() => ((ImageRadioButton)s.Find(radio)).Checked);
         }
 
         private static int Db(FormSession s, string label)
@@ -97,6 +102,28 @@ namespace BELRETO.Tests
                     s.WaitTrace("CMD " + cmd);
                 }
             }
+
+            // A player whose memory reports MODE3 keeps ID3 off and ignores the folder and 10 jumps.
+            Environment.SetEnvironmentVariable("BU94XX_MODE3", "1");
+            try
+            {
+                using (FormSession s = new FormSession())
+                {
+                    s.WaitTrace("CMD 5D00BD84");
+                    Play(s, "11");
+                    FormSession.WaitUntil(() => s.Text("actCurrentFolder") == "Jazz");
+                    s.Mouse("btnFolderP", "MouseDown");
+                    s.Mouse("btn10P", "MouseDown");
+                    Thread.Sleep(1000);
+                    Assert.DoesNotContain("CMD 5601", s.Trace());
+                    Assert.DoesNotContain("CMD 5503", s.Trace());
+                    Assert.DoesNotContain("CMD 5505", s.Trace());
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("BU94XX_MODE3", null);
+            }
         }
 
         [Fact]
@@ -169,6 +196,19 @@ namespace BELRETO.Tests
                 s.WaitTrace("CMD 520F");
                 s.Click("rdoPlaymodeRandom");
                 FormSession.WaitUntil(() => s.Text("actS4Value") == "04");
+
+                // The start shows the player's setting: ROCK with bass LOW (0B), and bass HIGH (0F).
+                MethodInfo initScreen = typeof(Form1).GetMethod("InitScreen", BindingFlags.NonPublic | BindingFlags.Instance);
+                s.Click("rdoBassLow");
+                s.Click("rdoEquRock");
+                s.WaitTrace("CMD 520B");
+                s.UI(() => initScreen.Invoke(s.Form, null));
+                Assert.True(Checked(s, "rdoEquRock") && Checked(s, "rdoBassLow"));
+                int seen = s.Trace().Length;
+                s.Click("rdoBassHigh");
+                FormSession.WaitUntil(() => s.Trace().Substring(seen).Contains("CMD 520F\n"));
+                s.UI(() => initScreen.Invoke(s.Form, null));
+                Assert.True(Checked(s, "rdoBassHigh"));
             }
         }
 

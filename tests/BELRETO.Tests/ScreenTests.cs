@@ -83,6 +83,27 @@ namespace BELRETO.Tests
         }
 
         [Fact]
+        public void APlayerThatStopsAnsweringShowsTimeOutUntilItAnswersAgain()
+        {
+            using (FormSession s = new FormSession())
+            {
+                FormSession.WaitUntil(() => s.Text("actS1Value") == "34");
+                try
+                {
+                    Environment.SetEnvironmentVariable("BU94XX_NOANSWER", "1");
+                    FormSession.WaitUntil(() => s.UI(() => s.Find("actError").Visible) && s.Text("actError") == "TIME OUT");
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("BU94XX_NOANSWER", null);
+                }
+                FormSession.WaitUntil(() => !s.UI(() => s.Find("actError").Visible));
+                s.Mouse("btnPlay", "MouseDown");
+                FormSession.WaitUntil(() => s.Text("actS1Value") == "31");
+            }
+        }
+
+        [Fact]
         public void MediaShowsActiveMediumAndItsCounts()
         {
             using (FormSession s = new FormSession())

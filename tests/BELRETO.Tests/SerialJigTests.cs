@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using USBComn;
 using Xunit;
 
@@ -58,6 +59,13 @@ namespace BELRETO.Tests
                     com.setResumeInfo(resume);
                     com.cmdPlayResume();
                     Assert.Equal(2, FileId(com));
+
+                    // A jig that stops answering ends the read with an error instead of a hang.
+                    Process.Start("kill", "-STOP " + jig.Id).WaitForExit();
+                    Task<byte[]> read = Task.Run(() => com.getStatus());
+                    bool ended = ((IAsyncResult)read).AsyncWaitHandle.WaitOne(15000);
+                    Process.Start("kill", "-CONT " + jig.Id).WaitForExit();
+                    Assert.True(ended && read.IsFaulted);
                     com.close();
                 }
                 finally

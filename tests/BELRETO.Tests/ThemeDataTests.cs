@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -19,8 +20,12 @@ namespace BELRETO.Tests
                 // Save and Load report failures in a message box, so they run where a hang cannot stop the test.
                 Task<bool> save = Task.Run(() => ThemeData.Save(data, file));
                 Assert.True(save.Wait(20000) && save.Result);
+                // The theme loads from a file that may not be written (immutable even for root).
+                Process.Start("chattr", "+i " + file).WaitForExit();
                 Task<ThemeData> load = Task.Run(() => ThemeData.Load(file));
-                Assert.True(load.Wait(20000));
+                bool loaded = load.Wait(20000);
+                Process.Start("chattr", "-i " + file).WaitForExit();
+                Assert.True(loaded);
                 ThemeData back = load.Result;
                 File.Delete(file);
 

@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using USBComn;
 using Xunit;
 
@@ -71,6 +73,32 @@ namespace BELRETO.Tests
             File.WriteAllBytes(file, new byte[41]);
             Assert.Null(controler.ResumeLoad(file));
             File.Delete(file);
+        }
+
+        [Fact]
+        public void DeviceReadsOfMemoryAndClustersAskForTheirAddressAndCount()
+        {
+            Environment.SetEnvironmentVariable("BU94XX_TRACE", null);
+            Fx2Communication com = new Fx2Communication();
+            com.open();
+            Assert.Equal(1u, com.getMemory(0x84BD));
+            Assert.Equal(4, com.getClust().Length);
+            com.close();
+        }
+
+        [Fact]
+        public void ControllerStopsWhenStoppedRightAfterStart()
+        {
+            Environment.SetEnvironmentVariable("BU94XX_TRACE", null);
+            Fx2Communication com = new Fx2Communication();
+            com.open();
+            OdenControler controler = new OdenControler();
+            controler.Init(com);
+            for (int i = 0; i < 20; i++)
+            {
+                Assert.True(Task.Run(() => { controler.Start(); controler.Stop(); }).Wait(5000));
+            }
+            com.close();
         }
 
         [Fact]
