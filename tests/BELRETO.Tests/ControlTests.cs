@@ -307,7 +307,8 @@ namespace BELRETO.Tests
                 s.Mouse("btnPlay", "MouseDown");
                 s.WaitTrace("CMD 5148");
                 FormSession.WaitUntil(() => s.Text("actCurrentFile") == "02 Morning.mp3");
-                Assert.True(int.Parse(s.Text("actPlayTimeS10") + s.Text("actPlayTimeS1")) >= 5);
+                // The digits roll over a moment after the file name; a plain start would show 0-2 s.
+                FormSession.WaitUntil(() => int.Parse(s.Text("actPlayTimeS10") + s.Text("actPlayTimeS1")) >= 5, 2000);
 
                 s.Mouse("btnStop", "MouseDown");
                 FormSession.WaitUntil(() => s.Text("actS1Value") == "34");
