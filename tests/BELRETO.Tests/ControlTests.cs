@@ -104,25 +104,17 @@ namespace BELRETO.Tests
             }
 
             // A player whose memory reports MODE3 keeps ID3 off and ignores the folder and 10 jumps.
-            Environment.SetEnvironmentVariable("BU94XX_MODE3", "1");
-            try
+            using (FormSession s = new FormSession(mode3: true))
             {
-                using (FormSession s = new FormSession())
-                {
-                    s.WaitTrace("CMD 5D00BD84");
-                    Play(s, "11");
-                    FormSession.WaitUntil(() => s.Text("actCurrentFolder") == "Jazz");
-                    s.Mouse("btnFolderP", "MouseDown");
-                    s.Mouse("btn10P", "MouseDown");
-                    Thread.Sleep(1000);
-                    Assert.DoesNotContain("CMD 5601", s.Trace());
-                    Assert.DoesNotContain("CMD 5503", s.Trace());
-                    Assert.DoesNotContain("CMD 5505", s.Trace());
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("BU94XX_MODE3", null);
+                s.WaitTrace("CMD 5D00BD84");
+                Play(s, "11");
+                FormSession.WaitUntil(() => s.Text("actCurrentFolder") == "Jazz");
+                s.Mouse("btnFolderP", "MouseDown");
+                s.Mouse("btn10P", "MouseDown");
+                Thread.Sleep(1000);
+                Assert.DoesNotContain("CMD 5601", s.Trace());
+                Assert.DoesNotContain("CMD 5503", s.Trace());
+                Assert.DoesNotContain("CMD 5505", s.Trace());
             }
         }
 

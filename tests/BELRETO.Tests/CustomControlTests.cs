@@ -1,4 +1,6 @@
+using System;
 using System.Drawing;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using CustomControls;
@@ -24,7 +26,7 @@ namespace BELRETO.Tests
 
         private static ImageParam Skin()
         {
-            return new ImageParam(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "skin.png"));
+            return new ImageParam(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "skin.png"));
         }
 
         [Fact]

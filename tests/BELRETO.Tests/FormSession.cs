@@ -26,7 +26,8 @@ namespace BELRETO.Tests
         private string failure;
 
         /// <param name="media">lines of a media file of the stand-in's own, instead of its default media</param>
-        public FormSession(bool device = true, bool keepResume = false, string media = null)
+        /// <param name="mode3">a player whose memory reports MODE3</param>
+        public FormSession(bool device = true, bool keepResume = false, string media = null, bool mode3 = false)
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             if (!keepResume)
@@ -38,6 +39,7 @@ namespace BELRETO.Tests
             typeof(Form1).GetField("updateing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             Environment.SetEnvironmentVariable("BU94XX_TRACE", TracePath);
             Environment.SetEnvironmentVariable("BU94XX_NODEVICE", device ? null : "1");
+            Environment.SetEnvironmentVariable("BU94XX_MODE3", mode3 ? "1" : null);
             if (media != null)
             {
                 mediaPath = Path.GetTempFileName();
@@ -165,6 +167,10 @@ namespace BELRETO.Tests
             }
             ui.Join(15000);
             File.Delete(TracePath);
+            // Tests that open the stand-in themselves get a plugged MODE2 player and no trace.
+            Environment.SetEnvironmentVariable("BU94XX_TRACE", null);
+            Environment.SetEnvironmentVariable("BU94XX_NODEVICE", null);
+            Environment.SetEnvironmentVariable("BU94XX_MODE3", null);
             if (mediaPath != null)
             {
                 Environment.SetEnvironmentVariable("BU94XX_MEDIA", null);

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -78,7 +77,6 @@ namespace BELRETO.Tests
         [Fact]
         public void DeviceReadsOfMemoryAndClustersAskForTheirAddressAndCount()
         {
-            Environment.SetEnvironmentVariable("BU94XX_TRACE", null);
             Fx2Communication com = new Fx2Communication();
             com.open();
             Assert.Equal(1u, com.getMemory(0x84BD));
@@ -89,7 +87,6 @@ namespace BELRETO.Tests
         [Fact]
         public void ControllerStopsWhenStoppedRightAfterStart()
         {
-            Environment.SetEnvironmentVariable("BU94XX_TRACE", null);
             Fx2Communication com = new Fx2Communication();
             com.open();
             OdenControler controler = new OdenControler();
