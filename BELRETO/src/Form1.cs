@@ -23,7 +23,7 @@ namespace BELRETO
             MODE3 = 1,
         }
 
-        //Obserbation Thread Delegate
+        //Observation Thread Delegate
         private delegate void VoidFuncDelegate();
 
         private System.ComponentModel.IContainer components;
@@ -72,7 +72,7 @@ namespace BELRETO
         Timer longTimePushingWatcherTimer;
         Timer volumeLongTimePushingTimer;
 
-        static bool updateing = false;
+        static bool updating = false;
 
         public Form1()
         {
@@ -255,7 +255,7 @@ namespace BELRETO
                                 }
                             } catch (Exception) {
                                 // An update cut short must not keep later ones out.
-                                updateing = false;
+                                updating = false;
                             }
                         };
                     }
@@ -890,7 +890,7 @@ namespace BELRETO
             ActiveLabel actLabel = (ActiveLabel)sender;
 
             // A click toggles between scrolling and stopped.
-            if (actLabel.Status == ActiveLabel.StetusValue.Scroll) {
+            if (actLabel.Status == ActiveLabel.StatusValue.Scroll) {
                 actLabel.ScrollStop();
             }
             else {
@@ -1047,7 +1047,7 @@ namespace BELRETO
         /*
          * 長押しを継続して押していくように
          */
-        private void LongTimePushWatherStart(object sender, EventHandler targetHandler, int interval)
+        private void LongTimePushWatcherStart(object sender, EventHandler targetHandler, int interval)
         {
             // Only one watcher timer exists at a time. A second start while one is running is
             // ignored, including its handler and interval.
@@ -1063,7 +1063,7 @@ namespace BELRETO
         /// Disposing and clearing the field lets the next press create a fresh timer with its own
         /// handler.
         /// </summary>
-        private void LongTimePushWatherStop()
+        private void LongTimePushWatcherStop()
         {
             if (this.longTimePushingWatcherTimer != null) {
                 lock (this.longTimePushingWatcherTimer) {
@@ -1081,7 +1081,7 @@ namespace BELRETO
         /// </summary>
         private void FxP_TickProc(object sender, string controlName, string commandName)
         {
-            LongTimePushWatherStop();
+            LongTimePushWatcherStop();
             ImageButton btn = (ImageButton)GetControl(controlName);
 
             if (!btn.Capture) {
@@ -1098,7 +1098,7 @@ namespace BELRETO
         /// </summary>
         private void FxPLongTimePushWatcherEnd(object sender, int conditionFxP, string commandFxP, string commandFx)
         {
-            LongTimePushWatherStop();
+            LongTimePushWatcherStop();
 
             Button btn = (Button)sender;
             btn.Capture = false;
@@ -1127,7 +1127,7 @@ namespace BELRETO
             btn.Capture = true;
             // Long-press detection uses the configured delay (1000 ms when the setting is 0 or
             // missing).
-            LongTimePushWatherStart(sender, FBP_Tick, Form1.LongPushDetectMs);
+            LongTimePushWatcherStart(sender, FBP_Tick, Form1.LongPushDetectMs);
         }
 
         private void btnFB_MouseUp(object sender, MouseEventArgs e)
@@ -1154,7 +1154,7 @@ namespace BELRETO
 
             ImageButton btn = (ImageButton)sender;
             btn.Capture = true;
-            LongTimePushWatherStart(sender, FFP_Tick, Form1.LongPushDetectMs);
+            LongTimePushWatcherStart(sender, FFP_Tick, Form1.LongPushDetectMs);
         }
 
         private void btnFF_MouseUp(object sender, MouseEventArgs e)
@@ -1320,7 +1320,7 @@ namespace BELRETO
             ImageButton btn= (ImageButton)sender;
             btn.Capture = true;
         
-            LongTimePushWatherStart(sender, tickProc, interval);
+            LongTimePushWatcherStart(sender, tickProc, interval);
         }
 
         private void volumeButtonMouseUpProc(object sender, MouseEventArgs e)
@@ -1329,7 +1329,7 @@ namespace BELRETO
                 return;
             }
 
-            LongTimePushWatherStop();
+            LongTimePushWatcherStop();
             ImageButton btn = (ImageButton)sender;
             btn.Capture = false;
             // Both timers are stopped on release: the delay watcher in case it has not fired yet,
@@ -1365,7 +1365,7 @@ namespace BELRETO
         /// </summary>
         private void Volume_TickProc(object sender, string controlName, EventHandler targetHandler, int interval)
         {
-            LongTimePushWatherStop();
+            LongTimePushWatcherStop();
             ImageButton btn = (ImageButton)GetControl(controlName);
 
             if (!btn.Capture) {
@@ -1435,7 +1435,7 @@ namespace BELRETO
         /// </summary>
         private void TrickPlayVolume_TickProc(object sender, string controlName, EventHandler targetHandler, int interval)
         {
-            LongTimePushWatherStop();
+            LongTimePushWatcherStop();
             ImageButton btn = (ImageButton)GetControl(controlName);
 
             if (!btn.Capture) {
@@ -1541,7 +1541,7 @@ namespace BELRETO
 
             // Switching resume off discards both snapshots. Play then starts plainly, and nothing
             // is written to the resume file on close.
-            if (this.grpResumeMode.CheckedButton.Value == (int)ImageRadioButton.StetusValue.ON) {
+            if (this.grpResumeMode.CheckedButton.Value == (int)ImageRadioButton.StatusValue.ON) {
                 resumeMode = true;
                 return;
             }
@@ -1711,12 +1711,12 @@ namespace BELRETO
             }
               
             //更新中はリターン
-            if (updateing) {
+            if (updating) {
                 return;
             }
             // From here to the end of the method the flag stays set. It is cleared on the last line,
             // or by MainThreadProc when an exception cuts the update short.
-            updateing = true;
+            updating = true;
 
             ModeIconDraw();
 
@@ -1896,7 +1896,7 @@ namespace BELRETO
                 }
             }
 
-            updateing = false;
+            updating = false;
         }
 
         private void ModeIconDraw()

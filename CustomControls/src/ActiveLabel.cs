@@ -223,7 +223,7 @@ namespace CustomControls
         /// Appear : 次に設定された文字を表示するために、消える動作をしている
         /// Scroll : スクロール動作をしている
         /// </summary>
-        public enum StetusValue
+        public enum StatusValue
         {
             Normal = 0,
             Appear = 1,
@@ -232,7 +232,7 @@ namespace CustomControls
 
         private delegate void voidFuncDelegate();
         
-        public StetusValue Status;
+        public StatusValue Status;
         public ActiveLabelParam Param;
         /// <summary>
         /// ラベルの文字の消え方
@@ -339,7 +339,7 @@ namespace CustomControls
         /// <summary>
         /// マルチスレッドで動く時にロックを行うためのオブジェクト
         /// </summary>
-        private object lockObjet = new object();
+        private object lockObject = new object();
 
         /// <summary>
         /// コンストラクター
@@ -383,12 +383,12 @@ namespace CustomControls
             // ignored.
             if (actionThread != null)
                 return;
-            if( Status == StetusValue.Scroll )
+            if( Status == StatusValue.Scroll )
             {
                 // Only flags the scroll thread to stop; the new animation starts without waiting
                 // for it.
                 scrollStopFlag = true;
-                Status = StetusValue.Normal;
+                Status = StatusValue.Normal;
             }
             switch (this.AppearStyle)
             {
@@ -405,7 +405,7 @@ namespace CustomControls
                         this.PushOutComplete(this, EventArgs.Empty);
                     break;
                 case AppearStyles.Vertical:
-                    Status = StetusValue.Appear;
+                    Status = StatusValue.Appear;
                     nextTextDraw.X = 0;
                     // The next text starts one control-height below and moves up until it reaches
                     // Y = 0.
@@ -418,7 +418,7 @@ namespace CustomControls
                     actionThread.Start();
                     break;
                 case AppearStyles.Horizontal:
-                    Status = StetusValue.Appear;
+                    Status = StatusValue.Appear;
                     // The next text starts one control-width to the right and moves left until it
                     // reaches X = 0.
                     nextTextDraw.X = Width;
@@ -431,7 +431,7 @@ namespace CustomControls
                     actionThread.Start();
                     break;
                 case AppearStyles.Fade:
-                    Status = StetusValue.Appear;
+                    Status = StatusValue.Appear;
                     nextTextDraw.X = 0;
                     nextTextDraw.Y = 0;
                     this.textColor = ForeColor;
@@ -474,7 +474,7 @@ namespace CustomControls
             {
                 while (!actionThreadStop)
                 {
-                    lock (this.lockObjet)
+                    lock (this.lockObject)
                     {
                         // Moves 2 px per tick at about 10 ms sleep; e.g. a 40 px tall label
                         // finishes in about 20 ticks.
@@ -506,7 +506,7 @@ namespace CustomControls
                     // nothing is swapped.
                     this.BeginInvoke((voidFuncDelegate)delegate
                     {
-                        Status = StetusValue.Normal;
+                        Status = StatusValue.Normal;
                         Text = NextText;
                         NextText = null;
                         this.textDraw.X = 0;
@@ -533,7 +533,7 @@ namespace CustomControls
             {
                 while (!actionThreadStop)
                 {
-                    lock (this.lockObjet)
+                    lock (this.lockObject)
                     {
                         // Moves 10 px per tick; e.g. a 200 px wide label finishes in about 20
                         // ticks.
@@ -560,7 +560,7 @@ namespace CustomControls
                     // before clearing actionThread.
                     this.Invoke((voidFuncDelegate)delegate
                     {
-                        Status = StetusValue.Normal;
+                        Status = StatusValue.Normal;
                         Text = NextText;
                         NextText = null;
                         this.textDraw.X = 0;
@@ -631,7 +631,7 @@ namespace CustomControls
                 {
                     if (actionThreadStop)
                         break;
-                    lock (this.lockObjet)
+                    lock (this.lockObject)
                     {
                         destTextA = (int)(destTextA + tmpTextA);
                         destTextR = (int)(destTextR + tmpTextR);
@@ -659,7 +659,7 @@ namespace CustomControls
                 {
                     this.Invoke((voidFuncDelegate)delegate
                     {
-                        Status = StetusValue.Normal;
+                        Status = StatusValue.Normal;
                         Text = NextText;
                         NextText = null;
                         // Restores the colours saved at thread start, so the next swap draws the
@@ -692,13 +692,13 @@ namespace CustomControls
         public void Scroll()
         {
             // 通常状態の時のみ動作する
-            if (Status != StetusValue.Normal)
+            if (Status != StatusValue.Normal)
                 return;
             // 文字がなしかの確認
             if (Text == null || Text.Length == 0)
                 return;
             // 状態を変えておく
-            Status = StetusValue.Scroll;
+            Status = StatusValue.Scroll;
 
             // 文字列のスクロールはこの中で行う
             scrollStopFlag = false;
@@ -723,7 +723,7 @@ namespace CustomControls
                 {
                     while (!scrollStopFlag)
                     {
-                        lock (this.lockObjet)
+                        lock (this.lockObject)
                         {
                             textDraw.X -= deltaX;
                             // Breaks after one full pass, once the text plus the gap has left the
@@ -758,8 +758,8 @@ namespace CustomControls
                     UpdateControl();
                     // Only resets Scroll; if PushOut has already set Appear, that state is left
                     // alone.
-                    if (Status == StetusValue.Scroll)
-                        Status = StetusValue.Normal;
+                    if (Status == StatusValue.Scroll)
+                        Status = StatusValue.Normal;
                 }
             }))).Start();
         }
@@ -788,7 +788,7 @@ namespace CustomControls
         {
             // A stop request made while not scrolling is ignored, so the flag is never left set
             // ahead of a later scroll.
-            if (Status == StetusValue.Scroll)
+            if (Status == StatusValue.Scroll)
                 scrollStopFlag = true;
         }
         /// <summary>
@@ -802,7 +802,7 @@ namespace CustomControls
             Color tmpNextTextColor = this.nextTextColor;
 
             // 作動中でない場合で、コントロールが有効じゃない場合
-            if (Status == StetusValue.Normal && !this.Enabled)
+            if (Status == StatusValue.Normal && !this.Enabled)
             {
                 // A disabled, idle label draws at half brightness with full alpha, whatever
                 // DisableColor holds.
@@ -811,7 +811,7 @@ namespace CustomControls
             }
             // Holds the same lock as the animation threads so both draw positions are read as one
             // step.
-            lock (this.lockObjet)
+            lock (this.lockObject)
             {
                 if (this.Text != null && this.Text.Length > 0)
                 {

@@ -194,7 +194,7 @@ namespace CustomControls
         /// <summary>
         /// オン/オフを値に持つラジオボタンの値
         /// </summary>
-        public enum StetusValue
+        public enum StatusValue
         {
             OFF = 0,
             ON = 1,
@@ -298,7 +298,7 @@ namespace CustomControls
         public EventHandler CheckedChanged;
 
         /// <summary>
-        /// ButtonイメージLL
+        /// Buttonイメージ
         /// </summary>
         protected Bitmap mouseUpBitmap = null;
         /// <summary>

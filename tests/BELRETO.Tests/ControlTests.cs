@@ -213,9 +213,9 @@ namespace BELRETO.Tests
                 FormSession.WaitUntil(() => s.Text("actTitle") == "Blue Night");
                 ActiveLabel title = (ActiveLabel)s.Find("actTitle");
                 s.Mouse("actTitle", "MouseClick");
-                Assert.Equal(ActiveLabel.StetusValue.Scroll, title.Status);
+                Assert.Equal(ActiveLabel.StatusValue.Scroll, title.Status);
                 s.Mouse("actTitle", "MouseClick");
-                FormSession.WaitUntil(() => title.Status == ActiveLabel.StetusValue.Normal, 500);
+                FormSession.WaitUntil(() => title.Status == ActiveLabel.StatusValue.Normal, 500);
             }
         }
 
@@ -227,7 +227,7 @@ namespace BELRETO.Tests
                 Play(s);
                 FormSession.WaitUntil(() => s.Text("actTitle").StartsWith("春の海辺"));
                 ActiveLabel title = (ActiveLabel)s.Find("actTitle");
-                FormSession.WaitUntil(() => title.Status == ActiveLabel.StetusValue.Scroll, 6500);
+                FormSession.WaitUntil(() => title.Status == ActiveLabel.StatusValue.Scroll, 6500);
             }
         }
 

@@ -36,7 +36,7 @@ namespace BELRETO.Tests
             }
             // Form1 keeps its "update in progress" flag in a static field; an update cut short when
             // an earlier window closed leaves it set, where a new process would start clear.
-            typeof(Form1).GetField("updateing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(Form1).GetField("updating", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             Environment.SetEnvironmentVariable("BU94XX_TRACE", TracePath);
             Environment.SetEnvironmentVariable("BU94XX_NODEVICE", device ? null : "1");
             Environment.SetEnvironmentVariable("BU94XX_MODE3", mode3 ? "1" : null);
