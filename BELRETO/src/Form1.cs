@@ -190,15 +190,15 @@ namespace BELRETO
             this.GetControl("btnFolderP").MouseDown += new MouseEventHandler(this.btnFolderP_Click);
 
             //slider
-            ((ImageSlider)GetControl("sldTrickPlay")).ChangeValue += new EventHandler(this.sldTrickPlay_CheckedChanged);
+            ((ImageSlider)GetControl("sldTrickPlay")).ChangeValue += new EventHandler(this.sldTrickPlay_ChangeValue);
             //- play volume
-            ((ImageVolume)GetControl("volPlayVolume")).ChangeValue += new System.EventHandler(this.volPlayVolume_CheckedChanged);
+            ((ImageVolume)GetControl("volPlayVolume")).ChangeValue += new System.EventHandler(this.volPlayVolume_ChangeValue);
             this.GetControl("btnVolumeUp").MouseDown += new MouseEventHandler(this.btnVolumeUp_MouseDown);
             this.GetControl("btnVolumeUp").MouseUp += new MouseEventHandler(this.btnVolumeUp_MouseUp);
             this.GetControl("btnVolumeDown").MouseDown += new MouseEventHandler(this.btnVolumeDown_MouseDown);
             this.GetControl("btnVolumeDown").MouseUp += new MouseEventHandler(this.btnVolumeDown_MouseUp);
             //- trickplay volume
-            ((ImageVolume)GetControl("volTrickPlayVolume")).ChangeValue += new System.EventHandler(this.volTrickPlayVolume_CheckedChanged);
+            ((ImageVolume)GetControl("volTrickPlayVolume")).ChangeValue += new System.EventHandler(this.volTrickPlayVolume_ChangeValue);
             this.GetControl("btnTrickPlayVolumeUp").MouseDown += new MouseEventHandler(this.btnTrickPlayVolumeUp_MouseDown);
             this.GetControl("btnTrickPlayVolumeUp").MouseUp += new MouseEventHandler(this.btnTrickPlayVolumeUp_MouseUp);
             this.GetControl("btnTrickPlayVolumeDown").MouseDown += new MouseEventHandler(this.btnTrickPlayVolumeDown_MouseDown);
@@ -560,13 +560,13 @@ namespace BELRETO
         private Hashtable ConfigCommandToHashtable()
         {
             Hashtable hash = new Hashtable();
-            XmlNodeList fontNodeList = Config.Command.GetNodeList("/commandSetting/functable/func");
+            XmlNodeList funcNodeList = Config.Command.GetNodeList("/commandSetting/functable/func");
 
             // Each function id maps to a device command name. Duplicate ids throw
             // ArgumentException from Hashtable.Add.
-            for(int i=0; i < fontNodeList.Count; i++){
-                string id = fontNodeList[i].Attributes["id"].Value;
-                string command = fontNodeList[i].Attributes["command"].Value;
+            for(int i=0; i < funcNodeList.Count; i++){
+                string id = funcNodeList[i].Attributes["id"].Value;
+                string command = funcNodeList[i].Attributes["command"].Value;
                 hash.Add(id, command);
             }
 
@@ -706,7 +706,7 @@ namespace BELRETO
             ImageSlider slider = new ImageSlider(this.themeData.TrickPlaySliderParam);
             // The handler is called directly so the device gets the initial slider setting even
             // though no user change has happened.
-            sldTrickPlay_CheckedChanged(slider, EventArgs.Empty);
+            sldTrickPlay_ChangeValue(slider, EventArgs.Empty);
 
             this.Controls.Add(slider);
         }
@@ -935,7 +935,7 @@ namespace BELRETO
             this.BackgroundImageLayout = ImageLayout.None;
         }
 
-        private void panel1_MouseDown(object sender, MouseEventArgs e)
+        private void Form1_MouseDown(object sender, MouseEventArgs e)
         {
 
             // The drag starts only with the left button while the form holds the mouse capture.
@@ -949,7 +949,7 @@ namespace BELRETO
             }
         }
 
-        private void panel1_MouseMove(object sender, MouseEventArgs e)
+        private void Form1_MouseMove(object sender, MouseEventArgs e)
         {
             if (((Control)sender).Capture) {
                 dragVector.X = e.X - dragPoint.X;
@@ -1469,7 +1469,7 @@ namespace BELRETO
         /// Every change of the play volume control is sent to the device at once. The value is
         /// truncated to a byte.
         /// </summary>
-        private void volPlayVolume_CheckedChanged(object sender, EventArgs e)
+        private void volPlayVolume_ChangeValue(object sender, EventArgs e)
         {
             ImageVolume vol = (ImageVolume)sender;
             string text = vol.SelectedText;
@@ -1486,7 +1486,7 @@ namespace BELRETO
             actLabel.Update();
         }
 
-        private void volTrickPlayVolume_CheckedChanged(object sender, EventArgs e)
+        private void volTrickPlayVolume_ChangeValue(object sender, EventArgs e)
         {
             ImageVolume vol = (ImageVolume)sender;
             string text = vol.SelectedText;
@@ -1504,7 +1504,7 @@ namespace BELRETO
             actLabel.Update();
         }
 
-        private void sldTrickPlay_CheckedChanged(object sender, EventArgs e)
+        private void sldTrickPlay_ChangeValue(object sender, EventArgs e)
         {
             ImageSlider sld = (ImageSlider)sender;
             int param = Convert.ToInt32(((ImageSliderItem)sld.ImageItems[sld.SelectedIndex]).Value);
@@ -1661,7 +1661,7 @@ namespace BELRETO
         /// フォームが閉じられる時に、
         /// Hooked to FormClosing, because Mono's Application.Exit raises FormClosing but not FormClosed.
         /// </summary>
-        private void Form1_FormClosed(object sender, FormClosingEventArgs e)
+        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Only the older of the two snapshots is written to the file, and only while resume is
             // on.
@@ -1989,9 +1989,9 @@ namespace BELRETO
             this.Name = "Form1";
             this.Text = "Form1";
             this.Load += new System.EventHandler(this.Form1_Load);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosed);
-            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.panel1_MouseDown);
-            this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.panel1_MouseMove);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
+            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseDown);
+            this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseMove);
             this.ResumeLayout(false);
 
         }

@@ -379,8 +379,8 @@ namespace CustomControls
                     }
                     continue;
                 }
-                ImageVolumeItem currentImageHDRVolume = (ImageVolumeItem)imageItems[i];
-                if (currentImageHDRVolume.Size.Contains(x, y))
+                ImageVolumeItem item = imageItems[i];
+                if (item.Size.Contains(x, y))
                 {
                     currentVolume = i;
                     break;

@@ -7,8 +7,8 @@ namespace USBComn
 	public class OdenStatusInfo
 	{
 		//=========================================================
-		// CMS動作設定
-		#region "CMS動作設定クラス"
+		// メディア情報
+		#region "メディア情報クラス"
 		public class MediaInfoClass
 		{
 			public int	FolderCount;
