@@ -30,7 +30,7 @@ namespace BELRETO
 
         Boolean resumeMode = true;
 
-        const byte STS1_SEL_ID3 = (byte)0x20;
+        const byte STS1_SEL_ID3 = 0x20;
 
         OdenControler odenCtrl = new OdenControler();
 
@@ -337,31 +337,17 @@ namespace BELRETO
             ImageHash = ConfigImageToHashtable();
             FontHash = ConfigFontToHashtable();
 
-            Hashtable imageHash = ImageHash;
-            Hashtable fontHash = FontHash;
-
             themeData = new ThemeData();
-            ButtonParam[] commandButtonParams = GetButtonParam(imageHash);
-            RadioButtonParam[] equalizerParams = GetEqualizerParam(imageHash);
-            RadioButtonParam[] bassBoostParams = GetBassBoostParam(imageHash);       
-            RadioButtonParam[] resumeModeParams = GetResumeModeParam(imageHash);
-            RadioButtonParam[] playModeParams = GetPlayModeParam(imageHash);
-            RadioButtonParam[] pmOffParams = GetPmOffParam(imageHash);
-            ImageVolumeParam playVolumeParam = GetPlayVolumeParam(imageHash);
-            ImageVolumeParam trickPlayVolumeParam = GetTrickPlayVolumeParam(imageHash);
-            ActiveLabelParam [] actLabelParams = GetActiveLabelParam(imageHash, fontHash);
-            ImageSliderParam trickPlaySliderParam = GetSliderParam(imageHash);
-       
-            themeData.CommandButtonParam       = commandButtonParams;
-            themeData.EqualizerParam           = equalizerParams;
-            themeData.BassBoostParam           = bassBoostParams;
-            themeData.ResumeModeParam          = resumeModeParams;
-            themeData.PlayModeParam            = playModeParams;
-            themeData.PmOffParam               = pmOffParams;
-            themeData.PlayVolumeParam          = playVolumeParam;
-            themeData.TrickPlayVolumeParam     = trickPlayVolumeParam;
-            themeData.ActiveLabelParam         = actLabelParams;
-            themeData.TrickPlaySliderParam     = trickPlaySliderParam;
+            themeData.CommandButtonParam       = GetButtonParam(ImageHash);
+            themeData.EqualizerParam           = GetEqualizerParam(ImageHash);
+            themeData.BassBoostParam           = GetBassBoostParam(ImageHash);
+            themeData.ResumeModeParam          = GetResumeModeParam(ImageHash);
+            themeData.PlayModeParam            = GetPlayModeParam(ImageHash);
+            themeData.PmOffParam               = GetPmOffParam(ImageHash);
+            themeData.PlayVolumeParam          = GetPlayVolumeParam(ImageHash);
+            themeData.TrickPlayVolumeParam     = GetTrickPlayVolumeParam(ImageHash);
+            themeData.ActiveLabelParam         = GetActiveLabelParam(ImageHash, FontHash);
+            themeData.TrickPlaySliderParam     = GetSliderParam(ImageHash);
         }
        
         private static ActiveLabelParam[] GetActiveLabelParam(Hashtable imageHash, Hashtable fontHash)
@@ -413,9 +399,7 @@ namespace BELRETO
         /// トリックプレイボリュームの情報をイメージリストから取得する
         /// </summary>
         private static ImageVolumeParam GetTrickPlayVolumeParam(Hashtable imageHash) {
-            ImageVolumeParam param = GetVolumeParam(imageHash, "volTrickPlayVolume");
-
-            return param;
+            return GetVolumeParam(imageHash, "volTrickPlayVolume");
         }
 
         /// <summary>
@@ -423,9 +407,7 @@ namespace BELRETO
         /// </summary>
         private static ImageVolumeParam GetPlayVolumeParam(Hashtable imageHash)
         {
-            ImageVolumeParam param = GetVolumeParam(imageHash, "volPlayVolume");
-
-            return param;
+            return GetVolumeParam(imageHash, "volPlayVolume");
         }
 
         /// <summary>
@@ -458,9 +440,7 @@ namespace BELRETO
         /// </summary>
         private static RadioButtonParam [] GetPlayModeParam(Hashtable imageHash)
         {
-            RadioButtonParam [] param = GetRadioButtonParam(imageHash, "playmode");
-
-            return param;
+            return GetRadioButtonParam(imageHash, "playmode");
         }
 
         /// <summary>
@@ -468,9 +448,7 @@ namespace BELRETO
         /// </summary>
         private static RadioButtonParam[] GetPmOffParam(Hashtable imageHash)
         {
-            RadioButtonParam[] param = GetRadioButtonParam(imageHash, "pmoff");
-
-            return param;
+            return GetRadioButtonParam(imageHash, "pmoff");
         }
 
         /// <summary>
@@ -478,9 +456,7 @@ namespace BELRETO
         /// </summary>
         private static RadioButtonParam[] GetResumeModeParam(Hashtable imageHash)
         {
-            RadioButtonParam[] param = GetRadioButtonParam(imageHash, "resumemode");
-
-            return param;
+            return GetRadioButtonParam(imageHash, "resumemode");
         }
 
         /// <summary>
@@ -488,18 +464,14 @@ namespace BELRETO
         /// </summary>
         private static RadioButtonParam[] GetBassBoostParam(Hashtable imageHash)
         {
-            RadioButtonParam[] param = GetRadioButtonParam(imageHash, "bassboost");
-
-            return param;
+            return GetRadioButtonParam(imageHash, "bassboost");
         }
 
         /// <summary>
         /// イコライザコントロールの情報をイメージリストから取得する
         /// </summary>
         private static RadioButtonParam[] GetEqualizerParam(Hashtable imageHash) {
-            RadioButtonParam[] param = GetRadioButtonParam(imageHash, "equalizer");
-
-            return param;
+            return GetRadioButtonParam(imageHash, "equalizer");
         }
 
         /// <summary>
@@ -786,13 +758,12 @@ namespace BELRETO
 
             this.Controls.Add(pb);
 
-            Hashtable hash = ImageHash;
             nodeList = Config.Theme.GetNodeList(string.Format("/themeSetting/controls/control[@kind='picturebox' and @id='{0}']/childimage", controlId));
 
             for(int i=0;i < nodeList.Count; i++){
                 string key = Convert.ToString(nodeList[i].Attributes["id"].Value);
                 string value = Convert.ToString(nodeList[i].Attributes["image"].Value);
-                ImageParam param = (ImageParam)hash[value];
+                ImageParam param = (ImageParam)ImageHash[value];
                 // Child ids must be unique, because Dictionary.Add throws on a duplicate. A
                 // MODE_STOP entry is required for the initial image.
                 ModeIconTable.Add(key, Util.BitmapCutter(param));
@@ -912,7 +883,7 @@ namespace BELRETO
             Invoke(new VoidFuncDelegate(delegate() {
                 Timer tm = (Timer)this.timerTable[actLabel.Name];
                 tm.Enabled = false;
-                tm.Tag = (Object)actLabel;
+                tm.Tag = actLabel;
                 tm.Enabled = true;
             }));
         }
@@ -921,11 +892,10 @@ namespace BELRETO
         {
             XmlNodeList nodeList = Config.Theme.GetNodeList("/themeSetting/controls/control[@kind='form']");
             Hashtable paramHash = XmlAccessor.AttributeToHashtable((XmlElement)nodeList[0]);
-            Hashtable hash = ImageHash;
 
             // The form's size and background come from the theme's single form control. The image
             // id must exist in the image table.
-            ImageParam param = (ImageParam)hash[Convert.ToString(paramHash["image"])];
+            ImageParam param = (ImageParam)ImageHash[Convert.ToString(paramHash["image"])];
             Bitmap bitmap = Util.BitmapCutter(param);
 
             this.FormBorderStyle = FormBorderStyle.None;
@@ -1474,11 +1444,9 @@ namespace BELRETO
             ImageVolume vol = (ImageVolume)sender;
             string text = vol.SelectedText;
             int val = Convert.ToInt32(vol.SelectedValue);
-            OdenCommand cmd;
 
             // SelectedValue is converted to int and then cast to Byte, so values above 255 wrap.
-            cmd = new OdenCommand("cmdSETVOL", (Byte)val);
-            odenCtrl.CommandQue.Add(cmd);
+            odenCtrl.CommandQue.Add(new OdenCommand("cmdSETVOL", (Byte)val));
 
             ActiveLabel actLabel = (ActiveLabel)Controls["actPlayVolume"];
             actLabel.Text = text + "db";
@@ -1491,11 +1459,9 @@ namespace BELRETO
             ImageVolume vol = (ImageVolume)sender;
             string text = vol.SelectedText;
             int val = Convert.ToInt32(vol.SelectedValue);
-            OdenCommand cmd;
 
             // Trick-play volume changes go to the device with the same byte truncation.
-            cmd = new OdenCommand("cmdSETRPMATTENUATE", (Byte)val);
-            odenCtrl.CommandQue.Add(cmd);
+            odenCtrl.CommandQue.Add(new OdenCommand("cmdSETRPMATTENUATE", (Byte)val));
 
 
             ActiveLabel actLabel = (ActiveLabel)Controls["actTrickPlayVolume"];
@@ -1507,7 +1473,7 @@ namespace BELRETO
         private void sldTrickPlay_ChangeValue(object sender, EventArgs e)
         {
             ImageSlider sld = (ImageSlider)sender;
-            int param = Convert.ToInt32(((ImageSliderItem)sld.ImageItems[sld.SelectedIndex]).Value);
+            int param = Convert.ToInt32(sld.ImageItems[sld.SelectedIndex].Value);
             int v1 = 300; 
             // Fallback when the slider item gives no explicit pair: v2 = 2^Value × 600 − 300. For
             // example, Value 0 gives 300, 1 gives 900, 2 gives 2100 and 3 gives 4500. v1 starts at
@@ -1517,12 +1483,12 @@ namespace BELRETO
             // Explicit values from the theme's ValueAry override the computed pair. Element 0
             // replaces v1 and element 1 replaces v2. A one-element array overrides only v1 and
             // keeps the formula for v2.
-            if (((ImageSliderItem)sld.ImageItems[sld.SelectedIndex]).ValueAry != null) {
-                if (((ImageSliderItem)sld.ImageItems[sld.SelectedIndex]).ValueAry.Length >= 1) {
-                    v1 = Convert.ToInt32(((ImageSliderItem)sld.ImageItems[sld.SelectedIndex]).ValueAry[0]);
+            if (sld.ImageItems[sld.SelectedIndex].ValueAry != null) {
+                if (sld.ImageItems[sld.SelectedIndex].ValueAry.Length >= 1) {
+                    v1 = Convert.ToInt32(sld.ImageItems[sld.SelectedIndex].ValueAry[0]);
                 }
-                if (((ImageSliderItem)sld.ImageItems[sld.SelectedIndex]).ValueAry.Length >= 2) {
-                    v2 = Convert.ToInt32(((ImageSliderItem)sld.ImageItems[sld.SelectedIndex]).ValueAry[1]);
+                if (sld.ImageItems[sld.SelectedIndex].ValueAry.Length >= 2) {
+                    v2 = Convert.ToInt32(sld.ImageItems[sld.SelectedIndex].ValueAry[1]);
                 }
             }
 

@@ -134,11 +134,10 @@ namespace CustomControls
         {
             base.OnMouseClick(e);
 
-            int getValue = -1;
-            getValue = this.GetIndexFromMousePosition(e.X, e.Y);
-            if (getValue != -1)
+            int index = this.GetIndexFromMousePosition(e.X, e.Y);
+            if (index != -1)
             {
-                this.SelectedIndex = getValue;
+                this.SelectedIndex = index;
             }
         }
         /// <summary>
@@ -185,11 +184,10 @@ namespace CustomControls
             // control, so dragging keeps picking items.
             this.Capture = true;
 
-            int getValue = -1;
-            getValue = this.GetIndexFromMousePosition(e.X, e.Y);
-            if (getValue != -1)
+            int index = this.GetIndexFromMousePosition(e.X, e.Y);
+            if (index != -1)
             {
-                this.SelectedIndex = getValue;
+                this.SelectedIndex = index;
             }
         }
         /// <summary>
@@ -212,11 +210,10 @@ namespace CustomControls
             // Capture is only set by OnMouseDown, so plain hovering never changes the selection.
             if (this.Capture)
             {
-                int getValue = -1;
-                getValue = this.GetIndexFromMousePosition(e.X, e.Y);
-                if (getValue != -1)
+                int index = this.GetIndexFromMousePosition(e.X, e.Y);
+                if (index != -1)
                 {
-                    this.SelectedIndex = getValue;
+                    this.SelectedIndex = index;
                 }
             }
         }
@@ -266,12 +263,11 @@ namespace CustomControls
                     e.Graphics.DrawImage(imageItems[n].Image, imageItems[n].Size);
                  }
              }
-             int drawIndex = selectedIndex;
              // The selected image is drawn last so it sits on top of the normal image; an index
              // outside the array or on an empty slot draws nothing.
-             if (drawIndex < 0 || drawIndex >= imageItems.Length || imageItems[drawIndex] == null)
+             if (selectedIndex < 0 || selectedIndex >= imageItems.Length || imageItems[selectedIndex] == null)
                  return;
-             e.Graphics.DrawImage(imageItems[drawIndex].SelectedImage, imageItems[drawIndex].Size);
+             e.Graphics.DrawImage(imageItems[selectedIndex].SelectedImage, imageItems[selectedIndex].Size);
         }
         #endregion
     }

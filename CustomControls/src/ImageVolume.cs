@@ -352,8 +352,7 @@ namespace CustomControls
         {
             base.OnMouseClick(e);
 
-            int currentVolume = -1;
-            currentVolume = GetVolumeFromMousePosition(e.X, e.Y);
+            int currentVolume = GetVolumeFromMousePosition(e.X, e.Y);
             if (currentVolume != -1)
             {
                 Volume = currentVolume;
@@ -400,8 +399,7 @@ namespace CustomControls
             // changes the volume.
             this.Capture = true;
 
-            int currentVolume = -1;
-            currentVolume = GetVolumeFromMousePosition(e.X, e.Y);
+            int currentVolume = GetVolumeFromMousePosition(e.X, e.Y);
             if (currentVolume != -1)
             {
                 Volume = currentVolume;
@@ -428,8 +426,7 @@ namespace CustomControls
 
             if (Capture)
             {
-                int currentVolume = -1;
-                currentVolume = GetVolumeFromMousePosition(e.X, e.Y);
+                int currentVolume = GetVolumeFromMousePosition(e.X, e.Y);
                 if (currentVolume != -1)
                 {
                     Volume = currentVolume;

@@ -395,7 +395,7 @@ namespace USBComn
 	
 			// 2つ目のコマンドを転送
 			cmdBuf[ 0 ] = CMD_READ;						// read command
-			cmdBuf[ 1 ] = (byte)head1;					// length
+			cmdBuf[ 1 ] = head1;					// length
 			cmdBuf[ 2 ] = SLAVE;						// slave address
 
 			m_hCmdPIPE.Write( cmdBuf, 64 );

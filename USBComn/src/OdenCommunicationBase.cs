@@ -464,7 +464,7 @@ namespace USBComn
 
             // Only the first three bytes are used, low byte first, so the result never exceeds
             // 0xFFFFFF.
-            return (uint)((uint)rtn[0] | (uint)(rtn[1] << 8) | (uint)(rtn[2] << 16));
+            return (uint)(rtn[0] | rtn[1] << 8 | rtn[2] << 16);
         }
 
         public string getHex(byte[] b, int index, int count)
