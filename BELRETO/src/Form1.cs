@@ -807,25 +807,25 @@ namespace BELRETO
 
             // The low three bits hold the preset (1 POPS .. 5 R&B) and bit 3 the bass boost, as in
             // the 52xx commands; 15 is the HIGH bass boost, which has no preset.
-            if ((eqMode & 0x07) == 1) {
+            if ((eqMode & 0x07) == (int)OdenStatusInfo.EqualizerConst.POPS) {
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoEquPops"];
-            } else if ((eqMode & 0x07) == 2) {
+            } else if ((eqMode & 0x07) == (int)OdenStatusInfo.EqualizerConst.JAZZ) {
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoEquJazz"];
-            } else if ((eqMode & 0x07) == 3) {
+            } else if ((eqMode & 0x07) == (int)OdenStatusInfo.EqualizerConst.ROCK) {
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoEquRock"];
-            } else if ((eqMode & 0x07) == 4) {
+            } else if ((eqMode & 0x07) == (int)OdenStatusInfo.EqualizerConst.CLASSIC) {
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoEquClassic"];
-            } else if ((eqMode & 0x07) == 5) {
+            } else if ((eqMode & 0x07) == (int)OdenStatusInfo.EqualizerConst.RnB) {
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoRnB"];
             } else {
                 //デフォルトはFLAT
                 this.grpEqualizer.CheckedButton = (ImageRadioButton)this.Controls["rdoEquFlat"];
             }
 
-            if (this.bitTest(eqMode, 8) && eqMode != 15) {
+            if (this.bitTest(eqMode, (byte)OdenStatusInfo.EqualizerConst.BASS_BOOST) && eqMode != (byte)OdenStatusInfo.EqualizerConst.BASS_BOOST_2) {
                 this.grpBassBoost.CheckedButton = (ImageRadioButton)this.Controls["rdoBassLow"];
 
-            } else if (this.bitTest(eqMode, 15)) {
+            } else if (this.bitTest(eqMode, (byte)OdenStatusInfo.EqualizerConst.BASS_BOOST_2)) {
                 this.grpBassBoost.CheckedButton = (ImageRadioButton)this.Controls["rdoBassHigh"];                
             } else {
                 //デフォルトはFLAT

@@ -245,46 +245,46 @@ namespace USBComn
                 statusInfo.Status[3] = rcvStatus[3].ToString("X2");
                 statusInfo.Status[4] = rcvStatus[4].ToString("X2");
 
-                statusInfo.ERROR = (rcvStatus[0] & 0x80) == 0 ? 0 : 1;
-                statusInfo.SEARCH = (rcvStatus[0] & 0x40) == 0 ? 0 : 1;
-                statusInfo.SEL_ID3 = (rcvStatus[0] & 0x20) == 0 ? 0 : 1;
-                statusInfo.SEL_TOC = (rcvStatus[0] & 0x10) == 0 ? 0 : 1;
-                statusInfo.DEC_ERR = (rcvStatus[0] & 0x08) == 0 ? 0 : 1;
-                statusInfo.STOP = (rcvStatus[0] & 0x04) == 0 ? 0 : 1;
-                statusInfo.PAUSE = (rcvStatus[0] & 0x02) == 0 ? 0 : 1;
-                statusInfo.PLAY = (rcvStatus[0] & 0x01) == 0 ? 0 : 1;
+                statusInfo.ERROR = (rcvStatus[0] & (int)STS1.STS1_ERROR) == 0 ? 0 : 1;
+                statusInfo.SEARCH = (rcvStatus[0] & (int)STS1.STS1_SEARCH) == 0 ? 0 : 1;
+                statusInfo.SEL_ID3 = (rcvStatus[0] & (int)STS1.STS1_SEL_ID3) == 0 ? 0 : 1;
+                statusInfo.SEL_TOC = (rcvStatus[0] & (int)STS1.STS1_SEL_TOC) == 0 ? 0 : 1;
+                statusInfo.DEC_ERR = (rcvStatus[0] & (int)STS1.STS1_DEC_ERR) == 0 ? 0 : 1;
+                statusInfo.STOP = (rcvStatus[0] & (int)STS1.STS1_STOP) == 0 ? 0 : 1;
+                statusInfo.PAUSE = (rcvStatus[0] & (int)STS1.STS1_PAUSE) == 0 ? 0 : 1;
+                statusInfo.PLAY = (rcvStatus[0] & (int)STS1.STS1_PLAY) == 0 ? 0 : 1;
 
-                statusInfo.USBINS = (rcvStatus[1] & 0x80) == 0 ? 0 : 1;
-                statusInfo.SDINS = (rcvStatus[1] & 0x40) == 0 ? 0 : 1;
-                statusInfo.USBFILE = (rcvStatus[1] & 0x20) == 0 ? 0 : 1;
-                statusInfo.SDFILE = (rcvStatus[1] & 0x10) == 0 ? 0 : 1;
-                statusInfo.MDEVUSB = (rcvStatus[1] & 0x08) == 0 ? 0 : 1;
-                statusInfo.MDEVSD = (rcvStatus[1] & 0x04) == 0 ? 0 : 1;
-                statusInfo.PDEVUSB = (rcvStatus[1] & 0x02) == 0 ? 0 : 1;
-                statusInfo.PDEVSD = (rcvStatus[1] & 0x01) == 0 ? 0 : 1;
+                statusInfo.USBINS = (rcvStatus[1] & (int)STS2.STS2_USBINS) == 0 ? 0 : 1;
+                statusInfo.SDINS = (rcvStatus[1] & (int)STS2.STS2_SDINS) == 0 ? 0 : 1;
+                statusInfo.USBFILE = (rcvStatus[1] & (int)STS2.STS2_USBFILE) == 0 ? 0 : 1;
+                statusInfo.SDFILE = (rcvStatus[1] & (int)STS2.STS2_SDFILE) == 0 ? 0 : 1;
+                statusInfo.MDEVUSB = (rcvStatus[1] & (int)STS2.STS2_MDEVUSB) == 0 ? 0 : 1;
+                statusInfo.MDEVSD = (rcvStatus[1] & (int)STS2.STS2_MDEVSD) == 0 ? 0 : 1;
+                statusInfo.PDEVUSB = (rcvStatus[1] & (int)STS2.STS2_PDEVUSB) == 0 ? 0 : 1;
+                statusInfo.PDEVSD = (rcvStatus[1] & (int)STS2.STS2_PDEVSD) == 0 ? 0 : 1;
 
-                statusInfo.BUSY = (rcvStatus[2] & 0x80) == 0 ? 0 : 1;
-                statusInfo.MCHNG = (rcvStatus[2] & 0x40) == 0 ? 0 : 1;
-                statusInfo.ID3READY = (rcvStatus[2] & 0x10) == 0 ? 0 : 1;
-                statusInfo.ID3RSID1 = (rcvStatus[2] & 0x08) == 0 ? 0 : 1;
-                statusInfo.ID3RSID2 = (rcvStatus[2] & 0x04) == 0 ? 0 : 1;
-                statusInfo.TINFUSB = (rcvStatus[2] & 0x02) == 0 ? 0 : 1;
-                statusInfo.TINFSD = (rcvStatus[2] & 0x01) == 0 ? 0 : 1;
+                statusInfo.BUSY = (rcvStatus[2] & (int)STS3.STS3_BUSY) == 0 ? 0 : 1;
+                statusInfo.MCHNG = (rcvStatus[2] & (int)STS3.STS3_MCHNG) == 0 ? 0 : 1;
+                statusInfo.ID3READY = (rcvStatus[2] & (int)STS3.STS3_ID3READY) == 0 ? 0 : 1;
+                statusInfo.ID3RSID1 = (rcvStatus[2] & (int)STS3.STS3_ID3RSID1) == 0 ? 0 : 1;
+                statusInfo.ID3RSID2 = (rcvStatus[2] & (int)STS3.STS3_ID3RSID2) == 0 ? 0 : 1;
+                statusInfo.TINFUSB = (rcvStatus[2] & (int)STS3.STS3_TINFUSB) == 0 ? 0 : 1;
+                statusInfo.TINFSD = (rcvStatus[2] & (int)STS3.STS3_TINFSD) == 0 ? 0 : 1;
 
-                statusInfo.RPT_OFF = (rcvStatus[3] & 0x08) == 0 ? 0 : 1;
-                statusInfo.RANDOM = (rcvStatus[3] & 0x04) == 0 ? 0 : 1;
-                statusInfo.REP1 = (rcvStatus[3] & 0x02) == 0 ? 0 : 1;
-                statusInfo.REPFOL = (rcvStatus[3] & 0x01) == 0 ? 0 : 1;
+                statusInfo.RPT_OFF = (rcvStatus[3] & (int)STS4.STS4_RPT_OFF) == 0 ? 0 : 1;
+                statusInfo.RANDOM = (rcvStatus[3] & (int)STS4.STS4_RANDOM) == 0 ? 0 : 1;
+                statusInfo.REP1 = (rcvStatus[3] & (int)STS4.STS4_REP1) == 0 ? 0 : 1;
+                statusInfo.REPFOL = (rcvStatus[3] & (int)STS4.STS4_REPFOL) == 0 ? 0 : 1;
 
-                statusInfo.CLK12MOUT = (rcvStatus[4] & 0x80) == 0 ? 0 : 1;
-                statusInfo.WDT_RFLG = (rcvStatus[4] & 0x40) == 0 ? 0 : 1;
+                statusInfo.CLK12MOUT = (rcvStatus[4] & (int)STS5.STS5_12MOUT) == 0 ? 0 : 1;
+                statusInfo.WDT_RFLG = (rcvStatus[4] & (int)STS5.STS5_WDT_RFLG) == 0 ? 0 : 1;
                 // Keeps the two-bit field unshifted, so its values 0x00, 0x10 and 0x20 line up
                 // with CODEC_ID.
-                statusInfo.WMAPLAY = (rcvStatus[4] & 0x30);
-                statusInfo.FBP = (rcvStatus[4] & 0x08) == 0 ? 0 : 1;
-                statusInfo.FFP = (rcvStatus[4] & 0x04) == 0 ? 0 : 1;
-                statusInfo.STS5_BIT1 = (rcvStatus[4] & 0x02) == 0 ? 0 : 1;
-                statusInfo.RES_ERR = (rcvStatus[4] & 0x01) == 0 ? 0 : 1;
+                statusInfo.WMAPLAY = (rcvStatus[4] & (int)STS5.STS5_WMAPLAY_BITS);
+                statusInfo.FBP = (rcvStatus[4] & (int)STS5.STS5_FBP) == 0 ? 0 : 1;
+                statusInfo.FFP = (rcvStatus[4] & (int)STS5.STS5_FFP) == 0 ? 0 : 1;
+                statusInfo.STS5_BIT1 = (rcvStatus[4] & (int)STS5.STS5_MEMOP) == 0 ? 0 : 1;
+                statusInfo.RES_ERR = (rcvStatus[4] & (int)STS5.STS5_RES_ERR) == 0 ? 0 : 1;
 
                 // Volume is the low 5 bits, range 0 to 31.
                 statusInfo.VOLINF = (rcvStatus[5] & 0x1F);
