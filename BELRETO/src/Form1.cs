@@ -1277,7 +1277,7 @@ namespace BELRETO
         /// the interval, the tick handler starts a second timer that repeats the step every 100 ms
         /// until release.
         /// </summary>
-        private void volumeButtonMouseDownProc(object sender, MouseEventArgs e, string controlName, int variable, int interval, EventHandler tickProc)
+        private void volumeButtonMouseDownProc(object sender, MouseEventArgs e, string controlName, int step, int interval, EventHandler tickProc)
         {
             // Looked up before the button check, so a missing control throws even on a right
             // click.
@@ -1286,7 +1286,7 @@ namespace BELRETO
             if (e.Button != MouseButtons.Left) {
                 return;
             }
-            volume.Volume = volume.Volume + variable;
+            volume.Volume = volume.Volume + step;
             ImageButton btn= (ImageButton)sender;
             btn.Capture = true;
         
